@@ -60,7 +60,7 @@ public class CameraTake : MonoBehaviour {
     void Awake() {
         string ip = string.Empty;
         using (Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0)) {
-            s.Connect("8.8.8.8", 65530);
+            s.Connect(PlayerPrefs.GetString("lookup_ip", "8.8.8.8"), 65530);
             ip = ((IPEndPoint)s.LocalEndPoint).Address.ToString();
         }
         //获取自己的pad_ip

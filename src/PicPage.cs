@@ -35,7 +35,7 @@ public class PicPage : MonoBehaviour
         string HostAddress = string.Empty;//定义本机IP地址
         using (System.Net.Sockets.Socket socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, 0))
         {
-            socket.Connect("8.8.8.8", 65530);
+            socket.Connect(PlayerPrefs.GetString("lookup_ip", "8.8.8.8"), 65530);
             System.Net.IPEndPoint localEndPoint = socket.LocalEndPoint as System.Net.IPEndPoint;
             HostAddress = localEndPoint.Address.ToString();
         }//获取本机IP地址             

@@ -17,6 +17,7 @@ public class TestTouch : MonoBehaviour
     {
         camContainer = transform;
         cam = Camera.main;
+        gb = gameObject;
     }
 
     void Start()

@@ -33,7 +33,7 @@ public class VideoPage : MonoBehaviour
         string ip = string.Empty;
         using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
         {
-            socket.Connect("8.8.8.8", 65530);
+            socket.Connect(PlayerPrefs.GetString("lookup_ip", "8.8.8.8"), 65530);
             IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
             ip = endPoint.Address.ToString();
         }

@@ -1,0 +1,87 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+
+namespace DRADAVIA_SocketManager
+{
+    //udp bound on all interfaces (ReuseAddress), each datagram handed to received on a background thread until Close
+    internal class UdpListener
+    {
+        private readonly UdpClient m_udp;
+        private readonly int m_port;
+        private readonly Action<byte[]> m_received;
+        private volatile bool m_closed;
+
+        private UdpListener(UdpClient udp, int port, Action<byte[]> received)
+        {
+            m_udp = udp;
+            m_port = port;
+            m_received = received;
+        }
+
+        //null if the port can't be bound
+        public static UdpListener Open(int port, Action<byte[]> received)
+        {
+            UdpClient udp = new UdpClient();
+            try
+            {
+                udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                udp.Client.ReceiveBufferSize = 1024 * 1024;
+                udp.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+            }
+            catch (Exception e)
+            {
+                Debug.Log("udp listen " + port + " error:" + e.Message);
+                udp.Close();
+                return null;
+            }
+            UdpListener listener = new UdpListener(udp, port, received);
+            Thread thread = new Thread(listener.Run);
+            thread.IsBackground = true;
+            thread.Name = "udp rec " + port;
+            thread.Start();
+            return listener;
+        }
+
+        public void Close()
+        {
+            m_closed = true;
+            m_udp.Close();
+        }
+
+        private void Run()
+        {
+            IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
+            while (!m_closed)
+            {
+                byte[] data;
+                try
+                {
+                    data = m_udp.Receive(ref remote);
+                }
+                catch (Exception e)
+                {
+                    if (!m_closed)
+                    {
+                        Debug.Log("udp " + m_port + " receive error:" + e.Message);
+                    }
+                    return;
+                }
+                if (m_closed)
+                {
+                    return;
+                }
+                try
+                {
+                    m_received(data);
+                }
+                catch (Exception e)
+                {
+                    Debug.Log("udp " + m_port + " handler error:" + e);
+                }
+            }
+        }
+    }
+}
