@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
@@ -71,34 +71,7 @@ namespace DRADAVIA_SocketManager
         //"AA BB 0C" or "AABB0C" to bytes; white space is skipped
         internal static byte[] HexToBytes(string hex)
         {
-            List<byte> bytes = new List<byte>();
-            int high = -1;
-            foreach (char c in hex ?? "")
-            {
-                if (char.IsWhiteSpace(c))
-                {
-                    continue;
-                }
-                int n = Uri.IsHexDigit(c) ? Uri.FromHex(c) : -1;
-                if (n < 0)
-                {
-                    throw new FormatException("not a hex digit '" + c + "' in: " + hex);
-                }
-                if (high < 0)
-                {
-                    high = n;
-                }
-                else
-                {
-                    bytes.Add((byte)(high * 16 + n));
-                    high = -1;
-                }
-            }
-            if (high >= 0)
-            {
-                throw new FormatException("odd number of hex digits: " + hex);
-            }
-            return bytes.ToArray();
+            return Convert.FromHexString(string.Concat((hex ?? "").Where(c => !char.IsWhiteSpace(c))));
         }
     }
 }

@@ -48,6 +48,8 @@ public static class Scene
             Prefab<CustomContentPage>(), Prefab<TimeContent>(t => t.addMovieId = MovieIdInput(t)), Prefab<PPTPage>(), Prefab<PicPage>(),
             Prefab<VideoPage>(), Prefab<WebPage>(),
         };
+        // The picture list's copies label starts at one copy, as the prefab shows it.
+        main.pageFrefab[1].GetComponent<CameraPictureList>().printNum.text = "1";
         var pptItem = Prefab<PPTItem>();
         main.pageItemPrefabs = new[] { Prefab<CameraPictureItem>(), Prefab<WelcomingPageItem>(), Prefab<TimeContentItem>(), pptItem, pptItem, pptItem, pptItem };
         main.webviewrefab = Player.Asset(() =>
@@ -74,6 +76,8 @@ public static class Scene
         remote.KeyboardView = keyboardView;
         remote.keyboardController = Keyboard(keyboardView.transform);
         Fill(remote, main.remoteView.transform);
+        // The remote view's panels are anchored at the screen's top left, where the canvas puts them.
+        main.remoteView.transform.position = new Vector3(0, Screen.height, 0);
     }
 
     static void BuildTestTouch()
