@@ -41,12 +41,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        // Unity's order: z, then x, then y.
-        public static Quaternion Euler(Vector3 e)
-        {
-            return AngleAxis(e.y, new Vector3(0, 1, 0)) * AngleAxis(e.x, new Vector3(1, 0, 0)) * AngleAxis(e.z, new Vector3(0, 0, 1));
-        }
-
         public Vector3 eulerAngles
         {
             get

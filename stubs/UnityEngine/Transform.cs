@@ -49,11 +49,7 @@ namespace UnityEngine
             set { localPosition = m_parent is null ? value : m_parent.InverseTransformPoint(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
+        public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } }
 
         public Vector3 up { get { return rotation * new Vector3(0, 1, 0); } }
 

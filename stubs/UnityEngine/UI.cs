@@ -7,7 +7,6 @@ using UnityEngine.Events;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -46,13 +45,7 @@ namespace UnityEngine.Events
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void Invoke(T0 arg0)
-        {
-            InvokePersistent(arg0);
-            foreach (var l in listeners.ToList()) l(arg0);
-        }
+        public void Invoke(T0 arg0) { InvokePersistent(arg0); }
     }
 }
 
