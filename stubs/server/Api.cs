@@ -54,10 +54,6 @@ public sealed class Api
             {
                 case "/czm/zfacepublic/GetPath": return GetPath(F("code").Trim(), F("apino"));
                 case "/czm/zfacepublic/GetSpaceSetting": return GetSpaceSetting(F("code").Trim());
-                case "/ralsatia/SpaceApi/SpaceContentStatistics":
-                    Console.WriteLine($"statistics (http): {F("project")} {F("system")} {F("module")} {F("ip")}");
-                    return Done();
-
                 case "/ralsatia/camera/GetWelcomingSpeech":
                     return List(_speeches.Where(s => s["type"] == F("type")));
                 case "/ralsatia/camera/AddWelcomingSpeech":

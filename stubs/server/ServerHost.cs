@@ -14,9 +14,7 @@ public static class ServerHost
     public const int ClientReceivePort = 16888;
 
     /// <summary>Starts HTTP on http://127.0.0.1:PORT/ and UDP on 127.0.0.1:PORT; disposing the handle stops both.</summary>
-    public static IDisposable Start(int port) => Start(port, ClientReceivePort);
-
-    public static IDisposable Start(int port, int clientReceivePort)
+    public static IDisposable Start(int port)
     {
         var api = new Api(port, AppContext.BaseDirectory);
         var http = new HttpListener();
@@ -27,7 +25,7 @@ public static class ServerHost
         catch { http.Close(); throw; }
         var handle = new Handle(http, udp);
         _ = Task.Run(() => HttpLoop(http, api));
-        _ = Task.Run(() => UdpLoop(udp, clientReceivePort, handle));
+        _ = Task.Run(() => UdpLoop(udp, handle));
         return handle;
     }
 
@@ -87,7 +85,7 @@ public static class ServerHost
         }
     }
 
-    private static async Task UdpLoop(UdpClient udp, int clientReceivePort, Handle handle)
+    private static async Task UdpLoop(UdpClient udp, Handle handle)
     {
         while (!handle.Stopped)
         {
@@ -99,7 +97,7 @@ public static class ServerHost
             if (text.StartsWith("ralsatia_zk_send_time#"))
             {
                 string answer = "ralsatia#checkEndDate#" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-                var to = new IPEndPoint(got.RemoteEndPoint.Address, clientReceivePort);
+                var to = new IPEndPoint(got.RemoteEndPoint.Address, ClientReceivePort);
                 Console.WriteLine($"time check from {got.RemoteEndPoint} -> {to}: {answer}");
                 try { udp.Send(Encoding.UTF8.GetBytes(answer), to); }
                 catch (Exception e) { Console.WriteLine($"UDP send failure: {e.Message}"); }
