@@ -6,25 +6,16 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
-public class UniWebViewNativeResultPayload
-{
-    public string identifier;
-    public string resultCode = "0";
-    public string data = "";
-}
+public class UniWebViewNativeResultPayload { }
 
 public class UniWebViewMessage
 {
-    public string RawMessage { get; private set; }
-    public string Scheme { get; private set; }
     public string Path { get; private set; }
     public Dictionary<string, string> Args { get; private set; }
 
     public UniWebViewMessage(string rawMessage)
     {
-        RawMessage = rawMessage;
         int colon = rawMessage.IndexOf("://");
-        Scheme = rawMessage.Substring(0, colon);
         string rest = rawMessage.Substring(colon + 3);
         int question = rest.IndexOf('?');
         Path = Uri.UnescapeDataString(question < 0 ? rest : rest.Substring(0, question)).TrimEnd('/');

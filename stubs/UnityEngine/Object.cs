@@ -92,7 +92,6 @@ namespace UnityEngine
             return Player.objects.FirstOrDefault(g => g.activeInHierarchy && (g.name == name || Player.PathOf(g).EndsWith("/" + name)));
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null); }
         public void SendMessage(string methodName, object value)
         {
             bool found = false;
