@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -13,6 +14,7 @@ namespace DRADAVIA_SocketManager
         private readonly int m_port;
         private readonly Action<byte[]> m_received;
         private volatile bool m_closed;
+        private static readonly Dictionary<int, List<UdpListener>> s_open = new Dictionary<int, List<UdpListener>>();
 
         private UdpListener(UdpClient udp, int port, Action<byte[]> received)
         {
@@ -38,6 +40,14 @@ namespace DRADAVIA_SocketManager
                 return null;
             }
             UdpListener listener = new UdpListener(udp, port, received);
+            lock (s_open)
+            {
+                if (!s_open.ContainsKey(port))
+                {
+                    s_open[port] = new List<UdpListener>();
+                }
+                s_open[port].Add(listener);
+            }
             Thread thread = new Thread(listener.Run);
             thread.IsBackground = true;
             thread.Name = "udp rec " + port;
@@ -49,6 +59,19 @@ namespace DRADAVIA_SocketManager
         {
             m_closed = true;
             m_udp.Close();
+            lock (s_open)
+            {
+                s_open[m_port].Remove(this);
+            }
+        }
+
+        private Action<byte[]> Receiver()
+        {
+            lock (s_open)
+            {
+                List<UdpListener> open = s_open[m_port];
+                return open.Count > 0 ? open[open.Count - 1].m_received : m_received;
+            }
         }
 
         private void Run()
@@ -75,7 +98,7 @@ namespace DRADAVIA_SocketManager
                 }
                 try
                 {
-                    m_received(data);
+                    Receiver()(data);
                 }
                 catch (Exception e)
                 {

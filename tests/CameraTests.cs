@@ -54,6 +54,31 @@ public class CameraTests : SceneTest
         }
     }
 
+    // Both pages listen on 60169: the one opened last gets the pictures, the remote desktop again once the camera page is gone.
+    [Fact]
+    public void CameraTakeAfterRemoteDesktopAndBackShowFrames()
+    {
+        using (var pc = Device.Udp(60168, "127.0.0.2"))
+        {
+            Installed();
+            Open();
+            Do("uniwebview://remote?ip=127.0.0.2&isfull=true&width=1920");
+            RemoteDesktopTests.Picture();
+            var remote = Get<RawImage>("remoteRender");
+            Assert.True(Player.Until(() => remote.texture != null));
+            Do("click script click_end");
+            Do("uniwebview://cameratake?ip=127.0.0.2&previewip=127.0.0.2&previewport=19400&printip=127.0.0.2&printport=19401&typename=A,B&typeid=48,49&typeindex=0&printtime=3");
+            RemoteDesktopTests.Picture();
+            Assert.True(Player.Until(() => Get<RawImage>("CameraTake(Clone)/remoteRender").texture != null));
+            Click("CameraTake", "click_back");
+            Player.Step(0.1f);
+            remote.texture = null;
+            Do("uniwebview://remote?ip=127.0.0.2&isfull=true&width=1920");
+            RemoteDesktopTests.Picture();
+            Assert.True(Player.Until(() => remote.texture != null));
+        }
+    }
+
     [Fact]
     public void SilentCameraStateAndErrorsDriveTheAlert()
     {
