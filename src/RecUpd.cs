@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace DRADAVIA_SocketManager
 {
-    //the client's own udp receiver: answers of the server, players and cameras
+    //客户端自己的udp接收：服务器、播放器和相机的应答
     public class RecUpd : MonoBehaviour
     {
         public const int port = 16888;

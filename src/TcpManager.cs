@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace DRADAVIA_SocketManager
 {
-    //one connection in the background: connect, send each value in order, close
+    //后台的一次连接：连接，按顺序发送每个值，关闭
     public class TcpManager
     {
         public TcpManager(string ip, int port, int timeoutSeconds, string val, bool isText)

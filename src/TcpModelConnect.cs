@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace DRADAVIA_SocketManager
 {
-    //a long tcp connection to a device; received bytes go out as hex text on the main thread
+    //与设备的tcp长连接；收到的字节以十六进制文本在主线程发出
     public class TcpModelConnect : MonoBehaviour
     {
         public string mid;
@@ -71,7 +71,7 @@ namespace DRADAVIA_SocketManager
                     m_stream = stream;
                 }
                 print("tcp " + mid + " connected " + ip + ":" + port);
-                //queued, so the caller has subscribed by the time it is raised
+                //放进队列，触发时调用方已经订阅
                 Loom.QueueOnMainThread(() =>
                 {
                     if (!m_closed && connectComplete != null)

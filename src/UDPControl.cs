@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace DRADAVIA_SocketManager
 {
-    //one udp send: text as UTF-8, else hex text as bytes
+    //一次udp发送：文本按UTF-8，否则十六进制文本转为字节
     public class UDPControl
     {
         public UDPControl(string val, int port, string ip, bool isText)

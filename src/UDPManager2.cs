@@ -25,7 +25,7 @@ namespace DRADAVIA_SocketManager
             }
         }
 
-        //Wake-on-LAN: 6 x 0xFF, then the MAC 16 times, broadcast
+        //网络唤醒：6个0xFF，再把MAC重复16次，广播发送
         public void SendUdpWakeUp(string ip, int port, string mac)
         {
             try
@@ -68,10 +68,20 @@ namespace DRADAVIA_SocketManager
             }
         }
 
-        //"AA BB 0C" or "AABB0C" to bytes; white space is skipped
+        //"AA BB 0C" 或 "AABB0C" 转为字节，跳过空白
         internal static byte[] HexToBytes(string hex)
         {
-            return Convert.FromHexString(string.Concat((hex ?? "").Where(c => !char.IsWhiteSpace(c))));
+            string text = string.Concat((hex ?? "").Where(c => !char.IsWhiteSpace(c)));
+            if (text.Length % 2 != 0)
+            {
+                throw new FormatException("odd hex length: " + text);
+            }
+            byte[] bytes = new byte[text.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(text.Substring(i * 2, 2), 16);
+            }
+            return bytes;
         }
     }
 }

@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DRADAVIA_SocketManager
 {
-    //udp bound on all interfaces (ReuseAddress), each datagram handed to received on a background thread until Close
+    //绑定在所有网卡上的udp（ReuseAddress），每个数据报在后台线程交给received，直到Close；同一端口上最后打开的接收者收到该端口的数据
     internal class UdpListener
     {
         private readonly UdpClient m_udp;
@@ -23,7 +23,7 @@ namespace DRADAVIA_SocketManager
             m_received = received;
         }
 
-        //null if the port can't be bound
+        //端口无法绑定时返回null
         public static UdpListener Open(int port, Action<byte[]> received)
         {
             UdpClient udp = new UdpClient();

@@ -2,7 +2,7 @@ using System.Text;
 using DRADAVIA_SocketManager;
 using UnityEngine;
 
-//udp from the PC's remote-desktop/camera program: picture datagrams, and "ralsatia#..." text
+//来自PC远程桌面/相机程序的udp：图片数据报，以及"ralsatia#..."文本
 public class Y_RemoteRecUdp : MonoBehaviour
 {
     public int recPort;

@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 
-//udp to the PC's remote-desktop program (sendPort) and camera program
+//发往PC远程桌面程序（sendPort）和相机程序的udp
 public class Y_RemoteUdpManager : MonoBehaviour
 {
     public const int RemoteControlPort = 60168;

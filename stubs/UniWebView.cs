@@ -40,7 +40,8 @@ public class UniWebView : MonoBehaviour
     string m_url;
     bool m_shown, m_loaded;
 
-    public Rect Frame { get; set; }
+    public Rect m_frame;
+    public Rect Frame { set { m_frame = value; } }
 
     public static void Register()
     {

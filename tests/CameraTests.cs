@@ -27,29 +27,29 @@ public class CameraTests : SceneTest
             OpenCamera();
             Assert.True(cam.Got("ralsatia#caminit"));
             Assert.True(Shown("m_initText"));
-            Player.Step(2.2f);
+            Frames.Step(2.2f);
             Assert.False(Shown("m_initText"));
             Assert.True(screen.Got("ralsatia#sendCamera#127.0.0.1") && cam.Got("ralsatia#OpenTake"));
             RemoteDesktopTests.Picture();
             var view = Get<RawImage>("CameraTake(Clone)/remoteRender").rectTransform;
-            Assert.True(Player.Until(() => view.sizeDelta.ToString() == "(1700.0, 956.0)"));
+            Assert.True(Frames.Until(() => view.sizeDelta.ToString() == "(1700.0, 956.0)"));
 
             foreach (var m in new[] { "click_take", "click_take", "click_small", "click_normal", "click_big", "click_initFocus", "click_openCamera", "click_closeCamera", "click_opendoor", "click_closedooe" })
                 Click("CameraTake", m);
-            Player.Step(1.1f);
+            Frames.Step(1.1f);
             Click("CameraTake", "click_take");
-            Assert.True(cam.Got("ralsatia#closedoor") && Player.Until(() => Count(cam, "ralsatia#TakePic") == 2));
+            Assert.True(cam.Got("ralsatia#closedoor") && Frames.Until(() => Count(cam, "ralsatia#TakePic") == 2));
             Assert.Equal(2, Count(cam, "ralsatia#ipadip#127.0.0.1"));
             var sent = cam.Texts.SkipWhile(t => t != "ralsatia#TakePic").Where(t => !t.StartsWith("ralsatia#getstate") && !t.StartsWith("ralsatia#ipadip"));
             Assert.Equal("ralsatia#TakePic ralsatia#zoomsmall ralsatia#zoomnormal ralsatia#zoombig ralsatia#focusinit ralsatia#OpenTake ralsatia#CloseTake ralsatia#opendoor ralsatia#closedoor ralsatia#TakePic",
                 string.Join(" ", sent));
 
             Click("CameraTake", "click_initCamera");
-            Assert.True(Player.Until(() => Count(cam, "ralsatia#caminit") == 2));
+            Assert.True(Frames.Until(() => Count(cam, "ralsatia#caminit") == 2));
             Click("CameraTake", "click_back");
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             Assert.False(Shown("CameraTake(Clone)"));
-            Assert.True(Player.Until(() => Count(cam, "ralsatia#closedoor") == 3));
+            Assert.True(Frames.Until(() => Count(cam, "ralsatia#closedoor") == 3));
             Assert.Contains("shown", Get<UniWebView>("webview").ScreenText);
         }
     }
@@ -65,17 +65,17 @@ public class CameraTests : SceneTest
             Do("uniwebview://remote?ip=127.0.0.2&isfull=true&width=1920");
             RemoteDesktopTests.Picture();
             var remote = Get<RawImage>("remoteRender");
-            Assert.True(Player.Until(() => remote.texture != null));
+            Assert.True(Frames.Until(() => remote.texture != null));
             Do("click script click_end");
             Do("uniwebview://cameratake?ip=127.0.0.2&previewip=127.0.0.2&previewport=19400&printip=127.0.0.2&printport=19401&typename=A,B&typeid=48,49&typeindex=0&printtime=3");
             RemoteDesktopTests.Picture();
-            Assert.True(Player.Until(() => Get<RawImage>("CameraTake(Clone)/remoteRender").texture != null));
+            Assert.True(Frames.Until(() => Get<RawImage>("CameraTake(Clone)/remoteRender").texture != null));
             Click("CameraTake", "click_back");
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             remote.texture = null;
             Do("uniwebview://remote?ip=127.0.0.2&isfull=true&width=1920");
             RemoteDesktopTests.Picture();
-            Assert.True(Player.Until(() => remote.texture != null));
+            Assert.True(Frames.Until(() => remote.texture != null));
         }
     }
 
@@ -85,21 +85,21 @@ public class CameraTests : SceneTest
         using (var cam = Device.Udp(18602, "127.0.0.2"))
         {
             OpenCamera();
-            Player.Step(15.1f);
+            Frames.Step(15.1f);
             Assert.True(cam.Got("ralsatia#getstate#127.0.0.1"));
             Assert.False(Shown("m_camAlert"));
-            Player.Step(5f);
-            Assert.True(Player.Until(() => Count(cam, "ralsatia#getstate#127.0.0.1") == 4));
+            Frames.Step(5f);
+            Assert.True(Frames.Until(() => Count(cam, "ralsatia#getstate#127.0.0.1") == 4));
             Assert.True(Shown("m_camAlert") && Shown("m_CamStateGb1"));
 
             Device.Send(16888, "ralsatia#camerastate#1");
-            Assert.True(Player.Until(() => !Shown("m_camAlert")));
+            Assert.True(Frames.Until(() => !Shown("m_camAlert")));
             Assert.True(Shown("m_CamStateGb0") && !Shown("m_CamStateGb1"));
-            Assert.True(Player.Until(() => Count(cam, "ralsatia#OpenTake") == 2));
+            Assert.True(Frames.Until(() => Count(cam, "ralsatia#OpenTake") == 2));
             Device.Send(16888, "ralsatia#camerastate#0");
-            Assert.True(Player.Until(() => Shown("m_camAlert")));
+            Assert.True(Frames.Until(() => Shown("m_camAlert")));
             Device.Send(16888, "ralsatia#cameraerror#busy");
-            Assert.True(Player.Until(() => TextOf("m_info") == "相机客户端返回错误：busy"));
+            Assert.True(Frames.Until(() => TextOf("m_info") == "相机客户端返回错误：busy"));
         }
     }
 
@@ -112,11 +112,11 @@ public class CameraTests : SceneTest
         {
             OpenCamera();
             Device.Send(16888, "ralsatia#camerapreview#pictures/b.jpg");
-            Assert.True(Player.Until(() => Log.Contains("加载完成")));
+            Assert.True(Frames.Until(() => Log.Contains("加载完成")));
             Assert.Equal("(200.0, 300.0)", Get<RawImage>("CameraTakePicPage(Clone)/img").rectTransform.sizeDelta.ToString());
             const string page = "CameraTakePicPage";
             Click(page, "click_save");
-            Assert.True(Player.Until(() => TextOf(page + "(Clone)/info") == "图片上传完毕"));
+            Assert.True(Frames.Until(() => TextOf(page + "(Clone)/info") == "图片上传完毕"));
             Assert.True(Shown("nextPage") && !Shown(page + "(Clone)/alert"));
             Click(page, "click_preview");
             Assert.True(preview.Got("ralsatia#preview#http://127.0.0.1:18400/pictures/b.jpg"));
@@ -125,7 +125,7 @@ public class CameraTests : SceneTest
             Click(page, "click_alert_affirm");
             Assert.True(printer.Got("ralsatia#printurl#http://127.0.0.1:18400/pictures/b.jpg"));
             Assert.Equal("打印倒计时：3秒", TextOf("printText"));
-            Player.Step(4.5f);
+            Frames.Step(4.5f);
             Assert.Equal("打印完毕", TextOf("printText"));
         }
     }
@@ -138,12 +138,12 @@ public class CameraTests : SceneTest
         using (var screen = Device.Udp(60169, "127.0.0.2"))
         {
             OpenCamera();
-            Player.Step(2.2f);
+            Frames.Step(2.2f);
             const string page = "CameraTakePicPage(Clone)";
             System.Action preview = () =>
             {
                 Device.Send(16888, "ralsatia#camerapreview#pictures/b.jpg");
-                Assert.True(Player.Until(() => Shown(page) && Get<RawImage>(page + "/img_big").texture != null));
+                Assert.True(Frames.Until(() => Shown(page) && Get<RawImage>(page + "/img_big").texture != null));
                 Thread.Sleep(200);
                 screen.received.Clear();
             };
@@ -152,11 +152,11 @@ public class CameraTests : SceneTest
             Click(page, "click_smallpic");
             Assert.True(Shown("scrollView"));
             Do("scroll 1");
-            Player.Step(0.05f);
+            Frames.Step(0.05f);
             Assert.Equal("(220.0, 330.0)", Get<RawImage>(page + "/img_big").rectTransform.sizeDelta.ToString());
             Do("mouse 100 100");
             Do("mouse 100 100");
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Assert.False(Shown("scrollView"));
             Thread.Sleep(200);
             Assert.Empty(screen.Texts);
@@ -164,13 +164,13 @@ public class CameraTests : SceneTest
             Click(page, "click_next_list");
             Assert.True(Shown("CameraPictureList(Clone)"));
             Click(page, "click_next_retake");
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Assert.False(Shown(page));
-            Assert.True(Player.Until(() => Count(cam, "ralsatia#caminit") == 2) && screen.Got("ralsatia#sendCamera#"));
+            Assert.True(Frames.Until(() => Count(cam, "ralsatia#caminit") == 2) && screen.Got("ralsatia#sendCamera#"));
 
             preview();
             Click(page, "click_next_home");
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             Assert.False(Shown("CameraTake(Clone)"));
             Assert.Contains("shown", Get<UniWebView>("webview").ScreenText);
         }
@@ -182,7 +182,7 @@ public class CameraTests : SceneTest
         OpenCamera();
         Assert.True(Shown("CameraTake(Clone)"));
         Do("focus true");
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
         Assert.False(Shown("CameraTake(Clone)"));
         Assert.Contains("shown", Get<UniWebView>("webview").ScreenText);
     }

@@ -27,7 +27,7 @@ public class ClockFocusTests : SceneTest
             Assert.True(Shown("webview(Clone)") && Shown("backbg"));
             Device.Send(16888, Answer(2));
             Assert.True(Logged("该设备时间有问题"));
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             Assert.False(Shown("webview(Clone)") || Shown("backbg"));
             Assert.True(Shown("ipadDateErrorText"));
         }
@@ -41,13 +41,13 @@ public class ClockFocusTests : SceneTest
             OpenWithServer("19201");
             Device.Send(16888, Answer(0.9));
             Device.Send(16888, Answer(-0.9));
-            Assert.True(Player.Until(() => Count("时间相同") == 2));
+            Assert.True(Frames.Until(() => Count("时间相同") == 2));
             Assert.True(Shown("webview(Clone)"));
             Device.Send(16888, Answer(-1.1));
             Assert.True(Logged("该设备时间有问题"));
             PlayerPrefs.SetString("check_time", "2000-01-01");
             Do("focus false");
-            Assert.True(Player.Until(() => server.Texts.Length == 2));
+            Assert.True(Frames.Until(() => server.Texts.Length == 2));
             Assert.Equal(1, Count("webview load:"));
             Assert.False(Shown("webview(Clone)"));
             Assert.True(Shown("ipadDateErrorText"));
@@ -60,7 +60,7 @@ public class ClockFocusTests : SceneTest
         using (var server = Device.Udp(19200))
         {
             OpenWithServer("19200");
-            Player.Step(1.1f);
+            Frames.Step(1.1f);
             Assert.True(server.Got("ralsatia_zk_send_time#"));
             Do("focus false");
             Device.Send(16888, Answer(0));
@@ -70,17 +70,17 @@ public class ClockFocusTests : SceneTest
 
             PlayerPrefs.SetString("check_time", "2000-01-01");
             Do("focus false");
-            Assert.True(Player.Until(() => server.Texts.Length == 2));
+            Assert.True(Frames.Until(() => server.Texts.Length == 2));
             Assert.Equal(2, Count("webview load:"));
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), PlayerPrefs.GetString("check_time"));
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             Assert.True(Shown("webview(Clone)") && Shown("backbg"));
 
             Assert.Equal(1, Count("callChangeLineState("));
             Do("focus true");
-            Player.Step(0.9f);
+            Frames.Step(0.9f);
             Assert.Equal(1, Count("callChangeLineState("));
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Assert.Equal(2, Count("callChangeLineState("));
         }
     }

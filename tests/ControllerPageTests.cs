@@ -11,7 +11,7 @@ public class ControllerPageTests : SceneTest
     void Back(string page)
     {
         Clicks(page, "back");
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
         Assert.False(Shown(page + "(Clone)"));
         int n = Log.Length;
         Do("screen");
@@ -59,7 +59,7 @@ public class ControllerPageTests : SceneTest
             Do("uniwebview://pptcontroller?client_ip=127.0.0.1&title=PPT&isbackclose=false");
             Assert.True(client.Got("getpptlist"));
             Back("PPTPage");
-            Player.Until(() => false, 0.5f);
+            Frames.Until(() => false, 0.5f);
             Assert.Empty(ppt.Texts);
             Assert.Single(client.Texts);
         }
@@ -133,7 +133,7 @@ public class ControllerPageTests : SceneTest
             Do("click PPTItem click");
             Assert.True(player.Got("ralsatia#ppt#play_videonew_name#a"));
             Back("VideoPage");
-            Player.Until(() => false, 0.5f);
+            Frames.Until(() => false, 0.5f);
             Assert.Equal(2, player.Texts.Length);
             Assert.Empty(client.Texts);
         }

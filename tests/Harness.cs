@@ -36,7 +36,7 @@ public abstract class SceneTest : IDisposable
     protected void Open(bool touchTest = false)
     {
         Scene.Open(touchTest);
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
     }
 
     protected static void Do(string line) { TabletConsole.Execute(line); }
@@ -44,13 +44,39 @@ public abstract class SceneTest : IDisposable
     protected static T Get<T>(string name) { return TabletConsole.Find(name).GetComponent<T>(); }
     protected static string TextOf(string name) { return Get<UnityEngine.UI.Text>(name).text; }
     protected static bool Shown(string name) { return GameObject.Find(name) != null; }
-    protected bool Logged(string text, float seconds = 5) { return Player.Until(() => Log.Contains(text), seconds); }
+    protected bool Logged(string text, float seconds = 5) { return Frames.Until(() => Log.Contains(text), seconds); }
 
     public void Dispose()
     {
         Player.Reset();
         Console.SetOut(console);
         try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+}
+
+// The player's frames, run by the tests.
+public static class Frames
+{
+    // Runs frames of virtual time without waiting.
+    public static void Step(float seconds, float deltaTime = 0.05f)
+    {
+        for (float t = 0; t < seconds - 0.0001f; t += deltaTime) Player.Frame(deltaTime);
+    }
+
+    // Runs frames on the real clock until the condition holds or the time is up: for what comes over the network.
+    public static bool Until(Func<bool> condition, float seconds = 5f)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        double last = 0;
+        while (true)
+        {
+            double now = clock.Elapsed.TotalSeconds;
+            Player.Frame((float)(now - last));
+            last = now;
+            if (condition()) return true;
+            if (now > seconds) return false;
+            Thread.Sleep(10);
+        }
     }
 }
 
@@ -110,7 +136,7 @@ public sealed class Device : IDisposable
     public byte[] Bytes { get { return received.SelectMany(b => b).ToArray(); } }
 
     // Runs the player until a message that contains the text has come.
-    public bool Got(string text, float seconds = 5) { return Player.Until(() => Texts.Any(t => t.Contains(text)), seconds); }
+    public bool Got(string text, float seconds = 5) { return Frames.Until(() => Texts.Any(t => t.Contains(text)), seconds); }
 
     public static void Send(int port, string text) { Send(port, Encoding.UTF8.GetBytes(text)); }
     public static void Send(int port, byte[] data)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -25,7 +26,7 @@ public class InstallTests : SceneTest
             Assert.True(Logged("webview load: file://" + data + "/main/index.html"));
             Assert.Equal("downloaded....................................", TextOf("info"));
             Assert.True(File.Exists(data + "/main/skin/main/color.xml"));
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             Assert.True(Shown("backbg"));
             Assert.Equal("ABC123", PlayerPrefs.GetString("activecode"));
         }
@@ -38,7 +39,7 @@ public class InstallTests : SceneTest
         {
             Do("type inputield XYZ789");
             Do("click script click_updatesetting");
-            Assert.True(Player.Until(() => TextOf("info") == "P002_127.0.0.1:18100_" + Server + ",参数更新完成。"));
+            Assert.True(Frames.Until(() => TextOf("info") == "P002_127.0.0.1:18100_" + Server + ",参数更新完成。"));
             Assert.Equal(Server + " 18100 1280 800", string.Join(" ", PlayerPrefs.GetString("space_url"), PlayerPrefs.GetString("server_port"),
                 PlayerPrefs.GetFloat("resolution_ratio_w"), PlayerPrefs.GetFloat("resolution_ratio_h")));
         }
@@ -54,10 +55,10 @@ public class InstallTests : SceneTest
             {
                 Do("type inputield NOPE");
                 Do("click script " + method);
-                Assert.True(Player.Until(() => TextOf("info") == "激活码不存在"));
+                Assert.True(Frames.Until(() => TextOf("info") == "激活码不存在"));
                 Do("type inputield ");
                 Do("click script " + method);
-                Assert.True(Player.Until(() => TextOf("info") == "数据为空请输入正常的参数"));
+                Assert.True(Frames.Until(() => TextOf("info") == "数据为空请输入正常的参数"));
             }
             Assert.Equal("", PlayerPrefs.GetString("activecode") + PlayerPrefs.GetString("space_url"));
             Assert.False(File.Exists(data + "/main/main.zip"));
@@ -75,7 +76,7 @@ public class InstallTests : SceneTest
             for (int i = 1; i <= 2; i++)
             {
                 Do("click script click");
-                Assert.True(Player.Until(() => Log.Split("open webview").Length > i));
+                Assert.True(Frames.Until(() => Log.Split("open webview").Length > i));
             }
             Assert.Equal(3, Log.Split("GET /ralsatia_zk/pkg/ABC123/main.zip").Length);
         }
@@ -90,20 +91,21 @@ public class InstallTests : SceneTest
         PlayerPrefs.SetString("apino", "2");
         Open();
         Do("click script click_openSetting");
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
         Assert.Equal("2", Get<InputField>("apino").text);
         Do("type serverurl http://127.0.0.1:18101");
         Do("type apino 1");
         Do("type sizeease 2.5");
         Do("type issize true");
         Do("click SettingPlane click_save");
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
         Assert.False(Shown("SettingPlane(Clone)"));
         Assert.Equal("http://127.0.0.1:18101 1 true 2.5", string.Join(" ", PlayerPrefs.GetString("serverurl"), PlayerPrefs.GetString("apino"),
             PlayerPrefs.GetString("issize"), PlayerPrefs.GetFloat("sizeease")));
         Assert.Contains("url:http://127.0.0.1:18101/czm/zfacepublic/GetPath", Log);
         Assert.Contains("remoteurl:http://127.0.0.1:18101/ralsatia_zk/", Log);
-        Assert.Equal("(x:0.00, y:0.00, width:2560.00, height:1920.00)", Get<UniWebView>("webview#2").Frame.ToString());
+        var frame = Get<UniWebView>("webview#2").m_frame;
+        Assert.Equal(new[] { 0f, 0f, 2560f, 1920f }, new[] { frame.x, frame.y, frame.width, frame.height });
         Assert.Contains("webview add js: function scaleDom", Log);
         Assert.Contains("webview js: scaleDom(0.8332", Log);
     }
@@ -118,13 +120,13 @@ public class InstallTests : SceneTest
         PlayerPrefs.SetFloat("resolution_ratio_w", 512);
         PlayerPrefs.SetFloat("resolution_ratio_h", 320);
         Open();
-        Assert.Equal(1280f, Get<UniWebView>("webview").Frame.width);
+        Assert.Equal(1280f, Get<UniWebView>("webview").m_frame.width);
         Assert.DoesNotContain("webview js: scaleDom", Log);
         Player.Reset();
         PlayerPrefs.SetFloat("resolution_ratio_w", 1280);
         PlayerPrefs.SetFloat("resolution_ratio_h", 400);
         Open();
-        Assert.Equal(1000f, Get<UniWebView>("webview").Frame.height);
+        Assert.Equal(1000f, Get<UniWebView>("webview").m_frame.height);
         Assert.Contains("webview js: scaleDom(0.8)", Log);
     }
 
@@ -136,8 +138,9 @@ public class InstallTests : SceneTest
         Directory.CreateDirectory(skin);
         foreach (var f in new[] { "bg.png", "color.xml" }) File.Copy(System.AppContext.BaseDirectory + "package/skin/main/" + f, skin + f);
         Open();
-        Assert.True(Player.Until(() => Get<Image>("backbg").sprite != null));
+        Assert.True(Frames.Until(() => Get<Image>("backbg").sprite != null));
         Assert.Equal(64, Get<Image>("backbg").sprite.texture.width);
-        Assert.Equal("RGBA(1.000, 0.533, 0.000, 1.000)", Get<Text>("info").color.ToString());
+        var color = Get<Text>("info").color;
+        Assert.Equal(new[] { 255, 136, 0, 255 }, new[] { color.r, color.g, color.b, color.a }.Select(c => (int)System.Math.Round(c * 255)));
     }
 }

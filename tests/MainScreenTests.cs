@@ -21,7 +21,7 @@ public class MainScreenTests : SceneTest
             Assert.True(server.Got("ralsatia_zk_send_time#"));
             Assert.Contains("webview load: file://" + data + "/main/index.html", Log);
             Assert.True(Shown("backbg"));
-            Player.Step(1.1f);
+            Frames.Step(1.1f);
             Assert.Contains("webview js: callChangeLineState(", Log);
         }
     }

@@ -26,7 +26,7 @@ public class RemoteDesktopTests : SceneTest
         Do("uniwebview://remote?ip=127.0.0.2&width=1920&" + args);
         Assert.True(pc.Got("ralsatia#start"));
         Picture();
-        Assert.True(Player.Until(() => Size == "(2560.0, 1440.0)"));
+        Assert.True(Frames.Until(() => Size == "(2560.0, 1440.0)"));
     }
 
     [Fact]
@@ -39,7 +39,7 @@ public class RemoteDesktopTests : SceneTest
             Assert.True(screen.Got("ralsatia#sendScrSize#") && screen.Got("ralsatia#sendScreen#"));
             Assert.Contains("ralsatia#setwidth#1920", pc.Texts);
             Do("drag 1280 800 100 40");
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Assert.True(pc.Got("ralsatia#touchend#0#1035#510"));
             Assert.Contains("ralsatia#touchbegin#0#960#540", pc.Texts);
             Assert.Contains("ralsatia#tm#0,75,-30", pc.Texts);
@@ -69,7 +69,7 @@ public class RemoteDesktopTests : SceneTest
             Click("click_autosize");
             Click("click_reduce");
             Assert.Equal("(2304.0, 1296.0)", Size);
-            Player.Step(0.3f);
+            Frames.Step(0.3f);
             Assert.Equal("(2560.0, 1440.0)", Size);
         }
     }
@@ -82,14 +82,14 @@ public class RemoteDesktopTests : SceneTest
             StartRemote(pc, "isfull=false&rect=0,0,800,600&istouch=false");
             Assert.Contains("#0,0,800,600", pc.Texts.First(t => t.StartsWith("ralsatia#startRectScreen#")));
             Do("drag 1280 800 100 40");
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Assert.True(pc.Got("ralsatia#mouseup#0#1035#510"));
             Assert.Contains("ralsatia#mousedown#0#960#540", pc.Texts);
             Assert.Contains("ralsatia#mousemove#0#75#-30", pc.Texts);
             Click("click_drag_open");
             Assert.True(Shown("dragBtnArr1"));
             Do("drag 1280 800 100 40");
-            Player.Step(0.2f);
+            Frames.Step(0.2f);
             Click("click_drag_close");
             Assert.True(pc.Got("ralsatia#twomouserightdown#0#1035#510"));
             Assert.Contains("ralsatia#mouserightdown#0#960#540", pc.Texts);
@@ -106,16 +106,16 @@ public class RemoteDesktopTests : SceneTest
         {
             StartRemote(pc, "isfull=true&pinch=2");
             Click("click_start");
-            Player.Step(3.1f);
+            Frames.Step(3.1f);
             Do("pinch script 100");
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             foreach (var m in new[] { "click_doubleclick", "click_rightclick", "click_enterclick", "click_mouseleft_down", "click_mouseleft_up", "click_child", "click_hideKeyboard" }) Click(m);
             Assert.True(pc.Got("ralsatia#mouseup#100#100#100"));
             var sent = string.Join(",", pc.Texts.Skip(2));
             Assert.Equal("ralsatia#startWindow#" + TabletConsole.Find("script").GetComponent<Y_RemoteMain>().hov_ip + "#zk_touchview,ralsatia#heart,ralsatia#mousewheel#20,"
                 + "ralsatia#mousedown#0#0#0,ralsatia#mousedown#0#0#0,ralsatia#twomouserightdown#0#0#0,ralsatia#twomouserightup#0#0#0,"
                 + "ralsatia#KeyDown#Enter,ralsatia#KeyUp#Enter,ralsatia#mousedown#100#100#100,ralsatia#mouseup#100#100#100", sent);
-            Player.Step(0.9f);
+            Frames.Step(0.9f);
             Assert.Equal(Get<Transform>("leftContainerPos1").position, Get<Transform>("leftContainers").position);
             Assert.Equal(Get<Transform>("KeyboardPos1").position, Get<Transform>("KeyboardView").position);
             Assert.True(Shown("removebtn"));
@@ -124,10 +124,10 @@ public class RemoteDesktopTests : SceneTest
             int[] counts = new[] { "click_lowframe", "click_highframe", "click_centerframe" }.Select(m =>
             {
                 Click(m);
-                Player.Step(0.5f);
+                Frames.Step(0.5f);
                 Wait();
                 int n = screen.Texts.Count(t => t.StartsWith("ralsatia#sendScreen#"));
-                Player.Step(2f);
+                Frames.Step(2f);
                 Wait();
                 return screen.Texts.Count(t => t.StartsWith("ralsatia#sendScreen#")) - n;
             }).ToArray();
@@ -170,7 +170,7 @@ public class RemoteDesktopTests : SceneTest
             Do("tap Shift+ctrl");
             string keys = "Down#A Up#A Down#Shift Down#1 Up#1 Up#Shift Down#Up Up#Up Down#Ctrl Down#Alt Down#Del Up#Ctrl Up#Alt Up#Del "
                 + "Down#Alt Down#F4 Up#Alt Up#F4 Down#Ctrl Down#Shift Up#Ctrl Up#Shift";
-            Assert.True(Player.Until(() => keys == string.Join(" ", pc.Texts.Where(t => t.StartsWith("ralsatia#Key")).Select(t => t.Substring(12))), 2));
+            Assert.True(Frames.Until(() => keys == string.Join(" ", pc.Texts.Where(t => t.StartsWith("ralsatia#Key")).Select(t => t.Substring(12))), 2));
         }
     }
 }

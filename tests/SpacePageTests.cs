@@ -17,7 +17,7 @@ public class SpacePageTests : SceneTest
     static string Info(string page) { return TextOf(page + "(Clone)/info"); }
     static int Count(string page) { return TabletConsole.Find(page + "(Clone)/itemContainer").transform.childCount; }
     static T Item<T>(int n) { return Get<T>(typeof(T).Name + "#" + n); }
-    static bool Shows(string page, int items, string info) { return Player.Until(() => Count(page) == items && Info(page) == info); }
+    static bool Shows(string page, int items, string info) { return Frames.Until(() => Count(page) == items && Info(page) == info); }
 
     [Fact]
     public void WelcomingSpeechListAddEditDeleteActivateAndPreview()
@@ -40,7 +40,7 @@ public class SpacePageTests : SceneTest
             Assert.Equal("新来宾", In("addTitle"));
             Do("type addTitle 贵宾");
             Do("click WelcomingPage click_add_save");
-            Assert.True(Shows("WelcomingPage", 3, "更新成功") && Player.Until(() => Item<WelcomingPageItem>(3).title.text == "贵宾"));
+            Assert.True(Shows("WelcomingPage", 3, "更新成功") && Frames.Until(() => Item<WelcomingPageItem>(3).title.text == "贵宾"));
             Do("click WelcomingPageItem#3 click_active");
             Assert.True(preview.Got("ralsatia#active#贵宾#Guests"));
             Assert.Equal("3 贵宾", TextOf("top_num") + " " + TextOf("top_title"));
@@ -81,7 +81,7 @@ public class SpacePageTests : SceneTest
             Do("click TimeContent click_preview");
             Assert.True(preview.Got("yzt#content#1#开幕片"));
             Do("click TimeContent click_add_save");
-            Assert.True(Shows("TimeContent", 3, "更新成功") && Player.Until(() => Item<TimeContentItem>(1).elementid.text == "2"));
+            Assert.True(Shows("TimeContent", 3, "更新成功") && Frames.Until(() => Item<TimeContentItem>(1).elementid.text == "2"));
             Do("click TimeContentItem#2 click_delect");
             Do("click TimeContent click_delect_affrim");
             Assert.True(Shows("TimeContent", 2, "删除成功"));
@@ -117,19 +117,19 @@ public class SpacePageTests : SceneTest
         using (var printer = Device.Udp(19112))
         {
             Do(CameraList);
-            Assert.True(Shows("CameraPictureList", 6, "") && Player.Until(() => TextOf("pageNum") == "1/2" && Item<CameraPictureItem>(6).img.texture != null));
+            Assert.True(Shows("CameraPictureList", 6, "") && Frames.Until(() => TextOf("pageNum") == "1/2" && Item<CameraPictureItem>(6).img.texture != null));
             Assert.Equal("照片8", Item<CameraPictureItem>(1).title.text);
             Assert.Equal(new Vector2(200, 300), Item<CameraPictureItem>(1).img.rectTransform.sizeDelta);
             Do("click CameraPictureList click_up");
             Assert.Equal("已经是第一页了。", Info("CameraPictureList"));
             Do("click CameraPictureList click_down");
-            Assert.True(Player.Until(() => TextOf("pageNum") == "2/2" && Count("CameraPictureList") == 2));
+            Assert.True(Frames.Until(() => TextOf("pageNum") == "2/2" && Count("CameraPictureList") == 2));
             Do("click CameraPictureList click_down");
             Assert.Equal("已经是最后一页了。", Info("CameraPictureList"));
             Do("click CameraPictureList click_type2");
-            Assert.True(Player.Until(() => TextOf("pageNum") == "1/1" && Count("CameraPictureList") == 1) && Shown("typeBtnSel1"));
+            Assert.True(Frames.Until(() => TextOf("pageNum") == "1/1" && Count("CameraPictureList") == 1) && Shown("typeBtnSel1"));
             Do("click CameraPictureList click_type1");
-            Assert.True(Player.Until(() => Count("CameraPictureList") == 6 && Item<CameraPictureItem>(1).img.texture != null));
+            Assert.True(Frames.Until(() => Count("CameraPictureList") == 6 && Item<CameraPictureItem>(1).img.texture != null));
             Do("click CameraPictureList click_all");
             Assert.True(Item<CameraPictureItem>(6).isSel && Shown("btnAllCancle1"));
             Do("click CameraPictureList click_cancleAll");
@@ -144,7 +144,7 @@ public class SpacePageTests : SceneTest
             Do("click CameraPictureList click_alert_affirm");
             Assert.True(printer.Got("yztprint#2#7"));
             Assert.Equal("打印倒计时：4秒", TextOf("printText"));
-            Player.Step(6f);
+            Frames.Step(6f);
             Assert.Equal("打印完毕", TextOf("printText"));
 
             Do("click CameraPictureItem#1 click");
@@ -152,17 +152,17 @@ public class SpacePageTests : SceneTest
             Assert.True(Shown("scrollView"));
             Assert.Equal(new Vector2(200, 300), Big);
             Do("scroll 1");
-            Player.Step(0.05f);
+            Frames.Step(0.05f);
             Assert.Equal(220, Big.x, 2);
             Do("click CameraPictureList click_biglar");
-            Player.Step(0.5f);
+            Frames.Step(0.5f);
             Do("mouse 10 10");
-            Player.Step(0.5f);
+            Frames.Step(0.5f);
             float x = Big.x;
             Assert.InRange(x, 225, 300);
-            Player.Step(0.5f);
+            Frames.Step(0.5f);
             Do("pinch CameraPictureList 10");
-            Player.Step(0.05f);
+            Frames.Step(0.05f);
             Assert.Equal(x * 1.01f, Big.x, 2);
         }
     }
@@ -185,7 +185,7 @@ public class SpacePageTests : SceneTest
             Assert.Equal("打印倒计时：4秒", TextOf("printText"));
             Do("click CameraPictureList click_print");
             Do("click CameraPictureList click_alert_affirm");
-            Player.Step(5.5f);
+            Frames.Step(5.5f);
             Assert.Equal("打印完毕", TextOf("printText"));
             Assert.Single(printer.Texts);
         }

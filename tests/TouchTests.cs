@@ -10,7 +10,7 @@ public class TouchTests : SceneTest
         var cam = Get<Camera>("camera");
         var rig = TabletConsole.Find("rig").transform;
         Do("scroll 0.1");
-        Player.Step(0.05f);
+        Frames.Step(0.05f);
         Assert.Equal(0, cam.orthographicSize, 3);
 
         Do("swipe rig 10,0");

@@ -14,7 +14,7 @@ public class WebMessageTests : SceneTest
     {
         int before = device.Bytes.Length;
         Web(message);
-        Assert.True(Player.Until(() => device.Bytes.Length >= before + want.Length));
+        Assert.True(Frames.Until(() => device.Bytes.Length >= before + want.Length));
         Assert.Equal(want, device.Bytes.Skip(before).ToArray());
     }
 
@@ -25,7 +25,7 @@ public class WebMessageTests : SceneTest
         Do("click script click_backbg");
         Assert.True(Shown("backbg"));
         Web("close");
-        Player.Step(0.1f);
+        Frames.Step(0.1f);
         Assert.False(Shown("webview(Clone)") || Shown("backbg"));
         Main.instance.backbg.SetActive(true);
         Do("click script click_backbg");
@@ -38,11 +38,11 @@ public class WebMessageTests : SceneTest
         Ready();
         Web("settimeout?time=3");
         Assert.Contains("webview js: Y_SetSleep('1')", Log);
-        Player.Step(2.8f);
+        Frames.Step(2.8f);
         Assert.Contains("Y_SetInfo('　　　倒计时：3秒。')", Log);
         Assert.Contains("倒计时：2秒", Log);
         Assert.DoesNotContain("Y_SetSleep('0')", Log);
-        Player.Step(1.3f);
+        Frames.Step(1.3f);
         Assert.Contains("倒计时：1秒", Log);
         Assert.Contains("Y_SetInfo('')", Log);
         Assert.Contains("webview js: Y_SetSleep('0')\nwebview js: Y_Alert('批量指令执行完成。')", Log.Replace("\r", ""));
@@ -70,15 +70,15 @@ public class WebMessageTests : SceneTest
             Ready();
             Web("getplayerarg?name=vol&ip=127.0.0.42");
             string poll = "ralsatia#get_play_arg#" + Main.instance.GetAddressIP();
-            Assert.True(Player.Until(() => player.Texts.Count(t => t == poll) >= 2, 3));
+            Assert.True(Frames.Until(() => player.Texts.Count(t => t == poll) >= 2, 3));
             Device.Send(16888, "ralsatia#player#vol#it's");
             Assert.True(Logged("webview js: Y_SetPlayerArg('vol','it\\'s')"));
             Web("setPlayerArg?value=42");
             Assert.True(player.Got("ralsatia#set_play_position#42"));
             Web("closeplayerarg?name=vol");
-            Player.Step(0.1f);
+            Frames.Step(0.1f);
             int polls = player.Texts.Count(t => t == poll);
-            Player.Until(() => false, 1.5f);
+            Frames.Until(() => false, 1.5f);
             Assert.Equal(polls, player.Texts.Count(t => t == poll));
         }
     }
@@ -167,7 +167,7 @@ public class WebMessageTests : SceneTest
             Ready();
             Web("tcpLisStart?ip=127.0.0.1&port=19216&id=d1");
             Assert.True(Logged("webview js: tcpStarted('d1')"));
-            Assert.True(Player.Until(() => d.client != null));
+            Assert.True(Frames.Until(() => d.client != null));
             d.client.GetStream().Write(new byte[] { 1, 2, 0xAB, 4, 5 }, 0, 5);
             Assert.True(Logged("webview js: u3dcalljs('d1','0102AB04')"));
             Sends(d, "tcpLisSend?id=d1&val=A1B2", new byte[] { 0xA1, 0xB2 });
@@ -183,7 +183,7 @@ public class WebMessageTests : SceneTest
             Ready();
             Web("tcpLisStart?ip=127.0.0.1&port=19217&id=a");
             Web("tcpLisStart?ip=127.0.0.1&port=19218&id=b");
-            Assert.True(Player.Until(() => a.client != null && b.client != null && Log.Contains("tcpStarted('b')")));
+            Assert.True(Frames.Until(() => a.client != null && b.client != null && Log.Contains("tcpStarted('b')")));
             Web("tcpLisSend?id=c&val=01");
             Sends(b, "tcpLisSend?id=b&val=0B", new byte[] { 0x0B });
             Sends(a, "tcpLisSend?id=a&val=0A", new byte[] { 0x0A });

@@ -23,10 +23,8 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return o != null; }
         public override bool Equals(object o) { return o is Object other ? this == other : o == null && destroyed; }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
 
         public static GameObject Instantiate(GameObject original) { return Player.Clone(original, null); }
         public static GameObject Instantiate(GameObject original, Transform parent) { return Player.Clone(original, parent); }

@@ -123,28 +123,6 @@ namespace UnityEngine
             DestroyPending();
         }
 
-        // Runs frames of virtual time without waiting: for tests.
-        public static void Step(float seconds, float deltaTime = 0.05f)
-        {
-            for (float t = 0; t < seconds - 0.0001f; t += deltaTime) Frame(deltaTime);
-        }
-
-        // Runs frames on the real clock until the condition holds or the time is up: for what comes over the network.
-        public static bool Until(Func<bool> condition, float seconds = 5f)
-        {
-            var clock = Stopwatch.StartNew();
-            double last = 0;
-            while (true)
-            {
-                double now = clock.Elapsed.TotalSeconds;
-                Frame((float)(now - last));
-                last = now;
-                if (condition()) return true;
-                if (now > seconds) return false;
-                Thread.Sleep(10);
-            }
-        }
-
         public static void Focus(bool focus)
         {
             foreach (var b in Live()) Call(b, "OnApplicationFocus", focus);

@@ -169,7 +169,6 @@ namespace UnityEngine
             height = info.Value.Height;
             return true;
         }
-        public override string ToString() { return "Texture2D " + width + "x" + height; }
     }
 
     public class Sprite : Object
