@@ -157,6 +157,10 @@ public class Main : MonoBehaviour
     {
         yield return new WaitForSeconds(1f);
         print("=======================================");
+        if (webview == null)
+        {
+            yield break;
+        }
         switch (Application.internetReachability)
         {
            case NetworkReachability.NotReachable:
@@ -590,7 +594,7 @@ public class Main : MonoBehaviour
         wf.AddField("code", inputield.text);
         WWW www = new WWW(settingUrl, wf);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             JSONNode root = JSONNode.Parse(www.text);
             if (www.text.IndexOf("error") >= 0)
@@ -638,7 +642,7 @@ public class Main : MonoBehaviour
         wf.AddField("apino", apino);
         WWW www = new WWW(url, wf);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
 
             print(www.text);
@@ -731,6 +735,10 @@ public class Main : MonoBehaviour
         if (isIpadDateError)
         {
             return;
+        }
+        if (webview != null)
+        {
+            Destroy(webview.gameObject);
         }
         GameObject webobj = Instantiate(webviewrefab);
         webview = webobj.GetComponent<UniWebView>();//创建、加载、显示。
@@ -1190,11 +1198,11 @@ public class Main : MonoBehaviour
         {
             print(message.Args["val"]);
             string tem_ip = PlayerPrefs.GetString("server_ip");
-            int tem_port = int.Parse(PlayerPrefs.GetString("server_port"));
             //发送udp字符串
             if (tem_ip.Length < 3) {
                 return;
             }
+            int tem_port = int.Parse(PlayerPrefs.GetString("server_port"));
             string tempval = message.Args["val"];
             print(tempval);
             instance.GetComponent<UDPManager2>().SendUdpString(tem_ip, tem_port, tempval);
@@ -1338,7 +1346,10 @@ public class Main : MonoBehaviour
             {
                 //销毁webview
                 print("执行刷新页面");
-                Destroy(webview.gameObject);
+                if (webview != null)
+                {
+                    Destroy(webview.gameObject);
+                }
                 if (File.Exists(ppath + "/index.html"))
                 {
                     openWebview();
@@ -1390,7 +1401,7 @@ public class Main : MonoBehaviour
     }
     public void ModelValCollect(string mid,string val){
         print("回掉");
-        val = val.Substring(0, 8);
+        val = val.Substring(0, Math.Min(8, val.Length));
         print(val);
         webview.EvaluateJavaScript("u3dcalljs('" + EscapeJs(mid) + "','"+EscapeJs(val)+"')", (payload) => {
         });
@@ -1507,6 +1518,8 @@ public class Main : MonoBehaviour
         if (www.error != null)
         {
             Debug.Log(www.error);
+            isDownloading = false;
+            remoteurl = oldremoteurl;
         }
         else
         {

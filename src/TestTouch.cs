@@ -41,13 +41,13 @@ public class TestTouch : MonoBehaviour
             print(Input.GetAxis("Mouse ScrollWheel"));
             float ori = Input.GetAxis("Mouse ScrollWheel") * 50;
             cam.orthographicSize = cam.orthographicSize - ori;
-            if (cam.fieldOfView > 2000)
+            if (cam.orthographicSize > 2000)
             {
-                cam.fieldOfView = 2000;
+                cam.orthographicSize = 2000;
             }
-            if (cam.fieldOfView < 300)
+            if (cam.orthographicSize < 300)
             {
-                cam.fieldOfView = 300;
+                cam.orthographicSize = 300;
             }
         }
 

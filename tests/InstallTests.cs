@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -65,6 +70,62 @@ public class InstallTests : SceneTest
         }
     }
 
+    // Install and update alike: with the server unreachable, the request's error is shown.
+    [Fact]
+    public void UnreachableServerShowsTheError()
+    {
+        PlayerPrefs.SetString("serverurl", "http://127.0.0.1:18199");
+        Open();
+        foreach (var method in new[] { "click", "click_updatesetting" })
+        {
+            Get<Text>("info").text = "";
+            Do("click script " + method);
+            Assert.True(Frames.Until(() => TextOf("info").Contains("Connection refused")));
+        }
+    }
+
+    // A failed package download can be tried again, from the same package address.
+    [Fact]
+    public void FailedDownloadCanBeTriedAgain()
+    {
+        PlayerPrefs.SetString("serverurl", "http://127.0.0.1:18102");
+        PlayerPrefs.SetString("apino", "1");
+        var gets = new ConcurrentQueue<string>();
+        using (var http = new HttpListener())
+        {
+            http.Prefixes.Add("http://127.0.0.1:18102/");
+            http.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = http.GetContext();
+                        var body = Encoding.UTF8.GetBytes("{\"msg\":\"ok\",\"data\":[{\"path\":\"pkg/X\"}]}");
+                        if (ctx.Request.HttpMethod == "GET")
+                        {
+                            gets.Enqueue(ctx.Request.Url.AbsolutePath);
+                            ctx.Response.StatusCode = 404;
+                            body = new byte[0];
+                        }
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            Open();
+            Do("type inputield ABC123");
+            for (int i = 1; i <= 2; i++)
+            {
+                Do("click script click");
+                Assert.True(Frames.Until(() => Log.Split("404 Not Found").Length > i));
+            }
+            Assert.Equal(new[] { "/ralsatia_zk/pkg/X/main.zip", "/ralsatia_zk/pkg/X/main.zip" }, gets);
+        }
+    }
+
     // apino 1: the path is relative to the server's package folder, built afresh for each install.
     [Fact]
     public void ApiNumberOneBuildsThePackageAddressOnTheServer()
@@ -104,7 +165,8 @@ public class InstallTests : SceneTest
             PlayerPrefs.GetString("issize"), PlayerPrefs.GetFloat("sizeease")));
         Assert.Contains("url:http://127.0.0.1:18101/czm/zfacepublic/GetPath", Log);
         Assert.Contains("remoteurl:http://127.0.0.1:18101/ralsatia_zk/", Log);
-        var frame = Get<UniWebView>("webview#2").m_frame;
+        Assert.Throws<ArgumentException>(() => TabletConsole.Find("webview#2"));
+        var frame = Get<UniWebView>("webview").m_frame;
         Assert.Equal(new[] { 0f, 0f, 2560f, 1920f }, new[] { frame.x, frame.y, frame.width, frame.height });
         Assert.Contains("webview add js: function scaleDom", Log);
         Assert.Contains("webview js: scaleDom(0.8332", Log);

@@ -11,7 +11,7 @@ public class TouchTests : SceneTest
         var rig = TabletConsole.Find("rig").transform;
         Do("scroll 0.1");
         Frames.Step(0.05f);
-        Assert.Equal(0, cam.orthographicSize, 3);
+        Assert.Equal(300, cam.orthographicSize, 3);
 
         Do("swipe rig 10,0");
         Assert.Equal("OnDrag:(10.0, 0.0)", TextOf("text"));

@@ -143,7 +143,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public float fieldOfView = 60;
         public static Camera main
         {
             get { return Player.objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => !(c is null)); }
