@@ -287,7 +287,7 @@ public class Y_RemoteMain : MonoBehaviour
                 }
                 if (Input.GetTouch(i).phase == TouchPhase.Ended)
                 {
-                    Vector2 mouseViewPos = Input.mousePosition;
+                    Vector2 mouseViewPos = Input.GetTouch(i).position;
                     float posx = mouseViewPos.x - m_posAddx
                         - contentview.position.x;
                     posx = posx / viewSizeScaleEase;
@@ -344,7 +344,7 @@ public class Y_RemoteMain : MonoBehaviour
                         x = (int)(x * m_move_ease);
                         y = (int)(y * m_move_ease);
                     }
-                    if (m_width_set != m_currentWidth)
+                    if (m_width_set > 0 && m_currentWidth > 0 && m_width_set != m_currentWidth)
                     {
                         float ff = m_width_set / (float)m_currentWidth;
                         x = (int)(x * ff);
@@ -480,7 +480,7 @@ public class Y_RemoteMain : MonoBehaviour
     {
         string[] recstr = str.Split(new char[] { '#' });
         m_remoteScreenWidth = int.Parse(recstr[2]);
-        m_remoteScreenHeight = int.Parse(recstr[2]);
+        m_remoteScreenHeight = int.Parse(recstr[3]);
     }
 
     IEnumerator timeoutSendScreen()
@@ -555,6 +555,7 @@ public class Y_RemoteMain : MonoBehaviour
         {
             udp.SendMsg("ralsatia#setwidth#"+ m_width_set);
         }
+        StopCoroutine("timeoutSendScreen");
         StartCoroutine("timeoutSendScreen");
     }
 
@@ -591,6 +592,7 @@ public class Y_RemoteMain : MonoBehaviour
         {
             udp.SendMsg("ralsatia#setwidth#" + m_width_set);
         }
+        StopCoroutine("timeoutSendScreen");
         StartCoroutine("timeoutSendScreen");
     }
 
@@ -604,6 +606,7 @@ public class Y_RemoteMain : MonoBehaviour
     {
         udp.SendMsg("ralsatia#startWindow#" + hov_ip + "#zk_touchview");
         isRemote = true;
+        StopCoroutine("timeoutSendHeart");
         StartCoroutine("timeoutSendHeart");
     }
 
@@ -853,7 +856,9 @@ public class Y_RemoteMain : MonoBehaviour
     public void click_doubleclick()
     {
         udp.SendMsg("ralsatia#mousedown#0#" + oldMouseX + "#" + oldMouseY);
+        udp.SendMsg("ralsatia#mouseup#0#" + oldMouseX + "#" + oldMouseY);
         udp.SendMsg("ralsatia#mousedown#0#" + oldMouseX + "#" + oldMouseY);
+        udp.SendMsg("ralsatia#mouseup#0#" + oldMouseX + "#" + oldMouseY);
 
     }
 

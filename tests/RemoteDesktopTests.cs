@@ -75,6 +75,18 @@ public class RemoteDesktopTests : SceneTest
     }
 
     [Fact]
+    public void DragMovesTheCursorWhenTheWidthKeepsItsDefault()
+    {
+        using (var pc = Device.Udp(60168, "127.0.0.2"))
+        {
+            StartRemote(pc, "isfull=true&width=-1");
+            Do("drag 1280 800 100 40");
+            Assert.True(pc.Got("ralsatia#touchend#0#1035#510"));
+            Assert.Contains("ralsatia#tm#0,100,-40", pc.Texts);
+        }
+    }
+
+    [Fact]
     public void RectStartInMouseModeAndDragMode()
     {
         using (var pc = Device.Udp(60168, "127.0.0.2"))
@@ -113,7 +125,7 @@ public class RemoteDesktopTests : SceneTest
             Assert.True(pc.Got("ralsatia#mouseup#100#100#100"));
             var sent = string.Join(",", pc.Texts.Skip(2));
             Assert.Equal("ralsatia#startWindow#" + TabletConsole.Find("script").GetComponent<Y_RemoteMain>().hov_ip + "#zk_touchview,ralsatia#heart,ralsatia#mousewheel#20,"
-                + "ralsatia#mousedown#0#0#0,ralsatia#mousedown#0#0#0,ralsatia#twomouserightdown#0#0#0,ralsatia#twomouserightup#0#0#0,"
+                + "ralsatia#mousedown#0#0#0,ralsatia#mouseup#0#0#0,ralsatia#mousedown#0#0#0,ralsatia#mouseup#0#0#0,ralsatia#twomouserightdown#0#0#0,ralsatia#twomouserightup#0#0#0,"
                 + "ralsatia#KeyDown#Enter,ralsatia#KeyUp#Enter,ralsatia#mousedown#100#100#100,ralsatia#mouseup#100#100#100", sent);
             Frames.Step(0.9f);
             Assert.Equal(Get<Transform>("leftContainerPos1").position, Get<Transform>("leftContainers").position);
