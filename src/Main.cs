@@ -1279,6 +1279,15 @@ public class Main : MonoBehaviour
             print(tempip);
             print(tempport);
             print(_mid);
+            //关闭同一id的旧连接
+            for (int i = TcpModelConnectList.Count - 1; i >= 0; i--)
+            {
+                if (TcpModelConnectList[i].mid.Equals(_mid))
+                {
+                    Destroy(TcpModelConnectList[i]);
+                    TcpModelConnectList.RemoveAt(i);
+                }
+            }
             TcpModelConnect model = gameObject.AddComponent<TcpModelConnect>();
             model.mid = _mid;
             model.ModelTcpConnect(tempip, tempport);
