@@ -39,7 +39,7 @@ public class CameraPictureItem : MonoBehaviour
         WWW www = new WWW(url);
         yield return www;
 
-        if (www.isDone)
+        if (www.error == null)
         {
             img.texture = www.texture;
             ChangeSize(img.texture.width, img.texture.height);
@@ -48,6 +48,7 @@ public class CameraPictureItem : MonoBehaviour
         {
             print(www.error);
         }
+        www.Dispose();
     }
 
     private void ChangeSize(float xx, float yy)

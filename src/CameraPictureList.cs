@@ -279,7 +279,7 @@ public class CameraPictureList : MonoBehaviour
         form.AddField("page_size", "6");
         WWW www = new WWW(url, form);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             JSONNode jsonStuff = JSON.Parse(www.text);
             if (www.text.IndexOf("error") >= 0)
@@ -327,6 +327,7 @@ public class CameraPictureList : MonoBehaviour
             print(www.error);
             info.text = www.error;
         }
+        www.Dispose();
     }
 
     private void Item_doubleClick(string mid)
@@ -571,6 +572,7 @@ public class CameraPictureList : MonoBehaviour
     void OnDestroy()
     {
         img_big = null;
+        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= new Y_RemoteMain.PinchEvent(CameraPictureList_pinchEvent);
 
         Resources.UnloadUnusedAssets();
     }

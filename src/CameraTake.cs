@@ -227,7 +227,7 @@ public class CameraTake : MonoBehaviour {
     private void Rec_recstr(string str) {
         string[] strs = str.Split('#');
         m_remoteScreenWidth = int.Parse(strs[2]);
-        m_remoteScreenHeight = int.Parse(strs[2]);
+        m_remoteScreenHeight = int.Parse(strs[3]);
     }
 
     public void StartRemoteScreen(string ip) {

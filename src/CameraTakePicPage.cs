@@ -160,7 +160,7 @@ public class CameraTakePicPage : MonoBehaviour {
     IEnumerator load(string url) {
         WWW www = new WWW(url);
         yield return www;
-        if (www.isDone) {
+        if (www.error == null) {
             print("加载完成");
             pictureTexture = www.texture;
             float w = pictureTexture.width;
@@ -177,6 +177,7 @@ public class CameraTakePicPage : MonoBehaviour {
         else {
             print(www.error);
         }
+        www.Dispose();
 
     }
     void ChangeSize(float xx, float yy) {
@@ -195,6 +196,7 @@ public class CameraTakePicPage : MonoBehaviour {
         img = null;
         img_big = null;
         pictureTexture = null;
+        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= CameraPictureList_pinchEvent;
         print("pic detail OnDestroy");
         Resources.UnloadUnusedAssets();
 
@@ -232,6 +234,7 @@ public class CameraTakePicPage : MonoBehaviour {
 
         if (www.error != null) {
             SetInfo(www.error);
+            alert.SetActive(false);
         }
         else {
             print(www.text);
@@ -251,6 +254,7 @@ public class CameraTakePicPage : MonoBehaviour {
 
 
         }
+        www.Dispose();
 
     }
 

@@ -130,6 +130,32 @@ public class CameraTests : SceneTest
         }
     }
 
+    // A missing picture, then the server gone: each failure is reported, no error picture is shown, the overlay goes.
+    [Fact]
+    public void FailedDownloadsAndUploadReportTheError()
+    {
+        const string page = "CameraTakePicPage(Clone)", list = "CameraPictureList(Clone)";
+        using (StandInServer.ServerHost.Start(18400))
+        {
+            OpenCamera();
+            Device.Send(16888, "ralsatia#camerapreview#pictures/missing.jpg");
+            Assert.True(Logged("404"));
+            Assert.DoesNotContain("加载完成", Log);
+            Assert.Null(Get<RawImage>(page + "/img").texture);
+            Click(page, "click_save");
+            Assert.True(Frames.Until(() => TextOf(page + "/info") == "图片上传完毕"));
+            Click(page, "click_next_list");
+            Assert.True(Frames.Until(() => Log.Split("404").Length > 2));
+            Assert.Null(Get<CameraPictureItem>("CameraPictureItem#1").img.texture);
+            Click(list, "click_back");
+        }
+        Click(page, "click_save");
+        Assert.True(Frames.Until(() => !Shown(page + "/alert")));
+        Assert.NotEqual("开始上传图片", TextOf(page + "/info"));
+        Click(page, "click_next_list");
+        Assert.True(Frames.Until(() => TextOf(list + "/info") != ""));
+    }
+
     [Fact]
     public void TakenPictureBigViewListRetakeAndHome()
     {
