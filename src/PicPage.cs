@@ -82,6 +82,7 @@ public class PicPage : MonoBehaviour
                 pptItemList[i].SetSelect(false);
             }
         }
+        m_currentSelIndex = index;
         //yzt#ppt#play_pic_name#图片名称
         string str = "yzt#ppt#play_pic_name#" + fname;
         Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_port, str);
@@ -90,6 +91,7 @@ public class PicPage : MonoBehaviour
 
     void setCionSel()
     {
+        if (pptItemList.Count == 0) return;
         for (int i = 0; i < pptItemList.Count; i++)
         {
             if (i != m_currentSelIndex)

@@ -78,6 +78,7 @@ public class SkinManager : MonoBehaviour
         {
             print(www.error);
         }
+        www.Dispose();
         print("load end");
     }
 

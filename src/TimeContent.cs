@@ -122,7 +122,7 @@ public class TimeContent : MonoBehaviour
         }
         WWW www = new WWW(str, form);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             try
             {
@@ -242,7 +242,16 @@ public class TimeContent : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("id", editItemMid);
         form.AddField("title", addTitle.text);
-        int secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+        int secondzong;
+        try
+        {
+            secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+        }
+        catch (System.Exception e)
+        {
+            info.text = e.Message;
+            yield break;
+        }
         form.AddField("time", secondzong);
         form.AddField("time_index", addMovieId.text);
         form.AddField("hold_time", addHoldTime.text);
@@ -250,7 +259,7 @@ public class TimeContent : MonoBehaviour
 
         WWW www = new WWW(str, form);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             try
             {
@@ -303,7 +312,7 @@ public class TimeContent : MonoBehaviour
         form.AddField("id", mid);
         WWW www = new WWW(str, form);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             try
             {
@@ -372,7 +381,16 @@ public class TimeContent : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("type", m_type);
         form.AddField("title", addTitle.text);
-        int secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+        int secondzong;
+        try
+        {
+            secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+        }
+        catch (System.Exception e)
+        {
+            info.text = e.Message;
+            yield break;
+        }
         form.AddField("time", secondzong);
         form.AddField("time_index", addMovieId.text);
         form.AddField("hold_time", addHoldTime.text);
@@ -380,7 +398,7 @@ public class TimeContent : MonoBehaviour
 
         WWW www = new WWW(str, form);
         yield return www;
-        if (www.isDone)
+        if (www.error == null)
         {
             try
             {

@@ -105,6 +105,7 @@ public class VideoPage : MonoBehaviour
     }
     private void setCionSel()
     {
+        if (pptItemList.Count == 0) return;
         for (int i = 0; i < pptItemList.Count; i++)
         {
             if (i != m_currentSelIndex)

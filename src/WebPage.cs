@@ -88,6 +88,7 @@ public class WebPage : MonoBehaviour
     }
     private void setCionSel()
     {
+        if (pptItemList.Count == 0) return;
         for (int i = 0; i < pptItemList.Count; i++)
         {
             if (i != m_currentSelIndex)

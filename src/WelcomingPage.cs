@@ -109,7 +109,7 @@ public class WelcomingPage : MonoBehaviour
         WWW w = new WWW(mainurl, form);
         yield return w;
 
-        if (w.isDone)
+        if (w.error == null)
         {
 
             try
@@ -197,7 +197,7 @@ public class WelcomingPage : MonoBehaviour
         WWW w = new WWW(mainurl, form);
         yield return w;
 
-        if (w.isDone)
+        if (w.error == null)
         {
 
             try
@@ -293,7 +293,7 @@ public class WelcomingPage : MonoBehaviour
         WWW w = new WWW(mainurl, form);
         yield return w;
 
-        if (w.isDone)
+        if (w.error == null)
         {
 
             try
@@ -356,7 +356,7 @@ public class WelcomingPage : MonoBehaviour
         WWW w = new WWW(mainurl, form);
         yield return w;
 
-        if (w.isDone)
+        if (w.error == null)
         {
 
             try
@@ -429,7 +429,7 @@ public class WelcomingPage : MonoBehaviour
         WWW w = new WWW(mainurl, form);
         yield return w;
 
-        if (w.isDone)
+        if (w.error == null)
         {
 
             try
@@ -476,6 +476,7 @@ public class WelcomingPage : MonoBehaviour
     #region 预览
     public void click_preview()
     {
+        if (itemSelectindex >= itemList.Count) return;
         string str = "ralsatia#previewstr#"+itemList[itemSelectindex].title.text + "#" + itemList[itemSelectindex].title_en.text;
         Main.instance.GetComponent<UDPManager2>().SendUdpString(preview_ip, preview_port, str);
     }

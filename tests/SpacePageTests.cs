@@ -69,6 +69,8 @@ public class SpacePageTests : SceneTest
             Do("type addMovieId 3");
             Assert.Equal("备用片2", TextOf("m_alertmovietext"));
             Do("type addTitle 闭幕片");
+            Do("click TimeContent click_add_save");
+            Assert.True(Shows("TimeContent", 2, Assert.Throws<System.FormatException>(() => int.Parse("")).Message));
             Do("type addTimeMin 0");
             Do("type addTimeSecond 45");
             Do("click TimeContent click_add_save");
