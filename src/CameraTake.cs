@@ -257,6 +257,7 @@ public class CameraTake : MonoBehaviour {
         udpWindow.SendMsg("ralsatia#sendScrSize#" + hov_ip);
         udpWindow.SendCameraController("ralsatia#OpenTake");
         updateViewSize();
+        StopCoroutine("timeoutSendScreen");
         StartCoroutine("timeoutSendScreen");
     }
     IEnumerator timeoutSendScreen() {
