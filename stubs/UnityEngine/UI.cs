@@ -72,7 +72,7 @@ namespace UnityEngine.UI
     public class RawImage : Graphic
     {
         public Texture texture;
-        public Texture mainTexture { get { return texture; } }
+        public Texture mainTexture { get { return texture != null ? texture : new Texture2D(4, 4); } }
         public override string ScreenText { get { return texture == null ? null : "(picture " + texture.width + "x" + texture.height + ")"; } }
     }
 
