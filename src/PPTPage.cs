@@ -112,36 +112,36 @@ public class PPTPage : MonoBehaviour
     public void click_pptone()
     {
         string str = "yzt#ppt#play_ppt_first";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip,16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
 
     }
 
     public void click_pptuppage()
     {
         string str = "yzt#ppt#play_ppt_previous";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
 
     }
 
     public void click_pptup()
     {
         string str = "yzt#ppt#play_ppt_preStep";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
     }
     public void click_pptnext()
     {
         string str = "yzt#ppt#play_ppt_nextStep";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
     }
     public void click_pptnextpage()
     {
         string str = "yzt#ppt#play_ppt_next";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
     }
     public void click_pptlast()
     {
         string str = "yzt#ppt#play_ppt_last";
-        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+        Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
     }
 
 
@@ -151,7 +151,7 @@ public class PPTPage : MonoBehaviour
         if (m_isbackclose)
         {
             string str = "yzt#ppt#close";
-            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, 16811, str);
+            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
             string str1 = "yzt#ppt#back";
             Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_port, str1);
         }
