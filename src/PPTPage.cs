@@ -150,10 +150,8 @@ public class PPTPage : MonoBehaviour
         print("m_isbackclose:" + m_isbackclose);
         if (m_isbackclose)
         {
-            string str = "yzt#ppt#close";
-            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, str);
-            string str1 = "yzt#ppt#back";
-            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_port, str1);
+            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_pptport, "yzt#ppt#close");
+            Main.instance.GetComponent<UDPManager2>().SendUdpString(client_ip, client_port, "yzt#ppt#back");
         }
         if (closePage != null)
         {
