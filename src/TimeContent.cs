@@ -242,17 +242,17 @@ public class TimeContent : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("id", editItemMid);
         form.AddField("title", addTitle.text);
-        int secondzong;
+        int totalSeconds;
         try
         {
-            secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+            totalSeconds = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
         }
         catch (System.Exception e)
         {
             info.text = e.Message;
             yield break;
         }
-        form.AddField("time", secondzong);
+        form.AddField("time", totalSeconds);
         form.AddField("time_index", addMovieId.text);
         form.AddField("hold_time", addHoldTime.text);
         form.AddField("element_id", addElement.text);
@@ -381,17 +381,17 @@ public class TimeContent : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("type", m_type);
         form.AddField("title", addTitle.text);
-        int secondzong;
+        int totalSeconds;
         try
         {
-            secondzong = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
+            totalSeconds = int.Parse(addTimeMin.text) * 60 + int.Parse(addTimeSecond.text);
         }
         catch (System.Exception e)
         {
             info.text = e.Message;
             yield break;
         }
-        form.AddField("time", secondzong);
+        form.AddField("time", totalSeconds);
         form.AddField("time_index", addMovieId.text);
         form.AddField("hold_time", addHoldTime.text);
         form.AddField("element_id", addElement.text);
@@ -469,8 +469,8 @@ public class TimeContent : MonoBehaviour
     public void click_preview()
     {
         //yzt#content#1#test_name
-        int con3 = int.Parse(addElement.text) - 1;
-        string str = "yzt#content#" + con3 + "#" + addTitle.text;
+        int contentIndex = int.Parse(addElement.text) - 1;
+        string str = "yzt#content#" + contentIndex + "#" + addTitle.text;
         Main.instance.GetComponent<UDPManager2>().SendUdpString(preview_ip, preview_port, str);
 
     }
