@@ -127,21 +127,21 @@ public class WelcomingPage : MonoBehaviour
                         print(w.text);
                         for (int i = 0; i < jsonnode["data"].Count; i++)
                         {
-                            GameObject newPlayerItem = Instantiate(itemPrefab, itemPos);
-                            newPlayerItem.transform.localScale = itemPos.localScale;
-                            newPlayerItem.transform.localPosition = itemPos.localPosition;
-                            newPlayerItem.transform.parent = itemContainer;
-                            WelcomingPageItem fpu = newPlayerItem.GetComponent<WelcomingPageItem>();
-                            fpu.numText.text = (i + 1).ToString();
-                            fpu.title.text = jsonnode["data"][i]["title"].Value;
-                            fpu.title_en.text = jsonnode["data"][i]["title_en"].Value;
-                            fpu.m_id = jsonnode["data"][i]["id"].Value;
-                            fpu.delect += Wpi_delect;
-                            fpu.edit += Wpi_edit;
-                            fpu.active += Wpi_active;
-                            fpu.m_index = i;
-                            fpu.sel += Wpi_sel;
-                            itemList.Add(fpu);
+                            GameObject newItem = Instantiate(itemPrefab, itemPos);
+                            newItem.transform.localScale = itemPos.localScale;
+                            newItem.transform.localPosition = itemPos.localPosition;
+                            newItem.transform.parent = itemContainer;
+                            WelcomingPageItem item = newItem.GetComponent<WelcomingPageItem>();
+                            item.numText.text = (i + 1).ToString();
+                            item.title.text = jsonnode["data"][i]["title"].Value;
+                            item.title_en.text = jsonnode["data"][i]["title_en"].Value;
+                            item.m_id = jsonnode["data"][i]["id"].Value;
+                            item.delect += Wpi_delect;
+                            item.edit += Wpi_edit;
+                            item.active += Wpi_active;
+                            item.m_index = i;
+                            item.sel += Wpi_sel;
+                            itemList.Add(item);
                             if (jsonnode["data"][i]["is_display"].Value.Equals("1"))
                             {
                                 SetTop(jsonnode["data"][i]["id"].Value);
