@@ -27,8 +27,7 @@ public class CustomContentPage : MonoBehaviour {
 
     public void click() {
 
-        string str;
-        str = "ralsatia#content#" + m_input.text;
+        string str = "ralsatia#content#" + m_input.text;
         print(str);
         print(send_ip);
         print(send_port);
