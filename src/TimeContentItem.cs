@@ -56,9 +56,9 @@ public class TimeContentItem : MonoBehaviour
             sel(m_index);
         }
     }
-    public void SetSel(bool iss)
+    public void SetSel(bool selected)
     {
-        if (!iss)
+        if (!selected)
         {
             selGb.SetActive(false);
             isSel = false;

@@ -44,9 +44,9 @@ public class WelcomingPageItem : MonoBehaviour
             sel(m_index);
         }
     }
-    public void SetSel(bool iss)
+    public void SetSel(bool selected)
     {
-        if (!iss)
+        if (!selected)
         {
             selGb.SetActive(false);
             isSel = false;
