@@ -720,10 +720,10 @@ public class Main : MonoBehaviour
             else{
                 print("减少高度");
                 //宽度大于高度，那么宽度为基准
-                int tempwidth = (int)(mheight * screenwidth / mwidth);
-                int tempheight = (int)(screenwidth);
-                print(tempheight + "____" + tempwidth);
-                return new Vector2(tempheight,tempwidth);
+                int tempheight = (int)(mheight * screenwidth / mwidth);
+                int tempwidth = (int)(screenwidth);
+                print(tempwidth + "____" + tempheight);
+                return new Vector2(tempwidth,tempheight);
             }
         }
         return new Vector2(0, 0);
