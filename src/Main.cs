@@ -291,13 +291,13 @@ public class Main : MonoBehaviour
             string _type = "51";
             string _resetistrue = "true";
             makePage(3);
-            WelcomingPage w = _currentPage.GetComponent<WelcomingPage>();
-            w.itemPrefab = pageItemPrefabs[1];
-            w.m_remote = m_space_server_url;
-            w.LoadData(_type, _resetistrue);
-            w.preview_ip = _preview_ip;
-            w.preview_port = int.Parse(_previewport);
-            w.closePage += WelPage_closePage;
+            WelcomingPage welcomingPage = _currentPage.GetComponent<WelcomingPage>();
+            welcomingPage.itemPrefab = pageItemPrefabs[1];
+            welcomingPage.m_remote = m_space_server_url;
+            welcomingPage.LoadData(_type, _resetistrue);
+            welcomingPage.preview_ip = _preview_ip;
+            welcomingPage.preview_port = int.Parse(_previewport);
+            welcomingPage.closePage += WelPage_closePage;
         }
         if (index == 5)
         {
@@ -537,9 +537,9 @@ public class Main : MonoBehaviour
         {
             if (sleepIndex > 0)
             {
-                string val2 = "　　　倒计时：" + sleepIndex + "秒。";
+                string countdown = "　　　倒计时：" + sleepIndex + "秒。";
                 if (webview != null) {
-                    webview.EvaluateJavaScript("Y_SetInfo('" + val2+ "')", (payload) => {
+                    webview.EvaluateJavaScript("Y_SetInfo('" + countdown+ "')", (payload) => {
                     });
                 }
                 sleepIndex -= 1;
@@ -929,13 +929,13 @@ public class Main : MonoBehaviour
             string _type = message.Args["type"];
             string _resetistrue = message.Args["is_reset"];
             makePage(3);
-            WelcomingPage w = _currentPage.GetComponent<WelcomingPage>();
-            w.itemPrefab = pageItemPrefabs[1];
-            w.m_remote = m_space_server_url;
-            w.LoadData(_type, _resetistrue);
-            w.preview_ip = _preview_ip;
-            w.preview_port = int.Parse(_previewport);
-            w.closePage += WelPage_closePage;
+            WelcomingPage welcomingPage = _currentPage.GetComponent<WelcomingPage>();
+            welcomingPage.itemPrefab = pageItemPrefabs[1];
+            welcomingPage.m_remote = m_space_server_url;
+            welcomingPage.LoadData(_type, _resetistrue);
+            welcomingPage.preview_ip = _preview_ip;
+            welcomingPage.preview_port = int.Parse(_previewport);
+            welcomingPage.closePage += WelPage_closePage;
         }
         else if (message.Path.Equals("timecontent"))
         {
@@ -1415,14 +1415,14 @@ public class Main : MonoBehaviour
         webview.EvaluateJavaScript("u3dcalljs('" + EscapeJs(mid) + "','"+EscapeJs(val)+"')", (payload) => {
         });
     }
-    private void tcplisSend(string mid, string d)
+    private void tcplisSend(string mid, string val)
     {
         
         for (int i = 0; i < TcpModelConnectList.Count; i++)
         {
             if (TcpModelConnectList[i].mid.Equals(mid))
             {
-                TcpModelConnectList[i].TcpSendMsg(d);
+                TcpModelConnectList[i].TcpSendMsg(val);
             }
         }
     }
@@ -1550,14 +1550,14 @@ public class Main : MonoBehaviour
     {
         yield return new WaitForSeconds(.5f);
         print("decompress");
-        byte[] abc = File.ReadAllBytes(ppath + "/main.zip");
+        byte[] zipBytes = File.ReadAllBytes(ppath + "/main.zip");
         print(ppath + "/main.zip");
         //解压缩。
-        zres = lzip.decompress_File(null, ppath + "/", progress, abc, progress2);
-        lzip.entryExists(null, "dir1/dir2/test2.bmp", abc);
-        zres = lzip.extract_entry(null, "dir1/dir2/test2.bmp", ppath + "/test22B.bmp", abc, progress2);
+        zres = lzip.decompress_File(null, ppath + "/", progress, zipBytes, progress2);
+        lzip.entryExists(null, "dir1/dir2/test2.bmp", zipBytes);
+        zres = lzip.extract_entry(null, "dir1/dir2/test2.bmp", ppath + "/test22B.bmp", zipBytes, progress2);
 
-        byte[] anotherbuffer = lzip.entry2Buffer(null, "dir1/dir2/test2.bmp", abc);
+        byte[] anotherbuffer = lzip.entry2Buffer(null, "dir1/dir2/test2.bmp", zipBytes);
 
         zres = 0;
         if ((anotherbuffer) != null)
