@@ -562,12 +562,12 @@ public class Main : MonoBehaviour
     IEnumerator timeoutSleep(float time) {
         yield return new WaitForSeconds(time);
         isSleep = false;
-        string info = "批量指令执行完成。";
+        string doneInfo = "批量指令执行完成。";
         if (webview != null)
         {
             webview.EvaluateJavaScript("Y_SetSleep('0')", (payload) => {
             });
-            webview.EvaluateJavaScript("Y_Alert('" + info + "')", (payload) => {
+            webview.EvaluateJavaScript("Y_Alert('" + doneInfo + "')", (payload) => {
             });
         }
     }
@@ -1132,11 +1132,11 @@ public class Main : MonoBehaviour
             string _project = PlayerPrefs.GetString("project_no");
             string _system = message.Args["system"];
             string _module = message.Args["module"];
-            string _ip = SystemInfo.deviceModel;
+            string _device = SystemInfo.deviceModel;
             string _serverip = PlayerPrefs.GetString("server_ip");
             int _port = int.Parse(PlayerPrefs.GetString("server_port"));
             string _spaceurl = PlayerPrefs.GetString("space_url");
-            string _postval = "ralsatia_statistics#" + _spaceurl + "#" + _project + "#" + _system + "#" + _module + "#" + _ip;
+            string _postval = "ralsatia_statistics#" + _spaceurl + "#" + _project + "#" + _system + "#" + _module + "#" + _device;
             instance.GetComponent<UDPManager2>().SendUdpString(_serverip, _port, _postval);
         }
         else if (message.Path.Equals("tcp2_string"))
