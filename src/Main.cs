@@ -1096,8 +1096,7 @@ public class Main : MonoBehaviour
             if (_mid.Length<=0) {
                 _mid = "0";
             }
-            string val1 = "ralsatia#mid#" + _mid + "#" + _key;
-            instance.GetComponent<UDPManager2>().SendUdpString(_sendip, _sendport, val1);
+            instance.GetComponent<UDPManager2>().SendUdpString(_sendip, _sendport, "ralsatia#mid#" + _mid + "#" + _key);
         }
         else if (message.Path.Equals("getplayerarg"))
         {
