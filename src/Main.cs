@@ -202,8 +202,8 @@ public class Main : MonoBehaviour
 
             string _previewip = "192.168.124.223";
             string _previewport = "8080";
-            string _previewserver = "192.168.124.223";
-            int _previewserverport = int.Parse("8080");
+            string _printip = "192.168.124.223";
+            int _printport = int.Parse("8080");
             string _typename = "类别1,类别2";
             string _typeid = "48,49";
             string _typeindex = "0";
@@ -218,8 +218,8 @@ public class Main : MonoBehaviour
             print("ip:" + testip);
             cameraTake.StartRemoteScreen(testip);
             cameraTake.m_apiip = m_space_server_url;
-            cameraTake.m_printip = _previewserver;
-            cameraTake.m_printport = _previewserverport;
+            cameraTake.m_printip = _printip;
+            cameraTake.m_printport = _printport;
             cameraTake.m_typename = _typename;
             cameraTake.printtime = _printtime;
             cameraTake.m_typeids = _typeid;
@@ -233,8 +233,8 @@ public class Main : MonoBehaviour
             //相机打印列表
             print("cameralist：");
 
-            string _previewserverip = "192.168.124.205";
-            int _previewserverport = int.Parse("8080");
+            string _printip = "192.168.124.205";
+            int _printport = int.Parse("8080");
             string _typename = "类别1,类别2";
             string _typeid = "48,49";
             string _typeindex = "0";
@@ -246,8 +246,8 @@ public class Main : MonoBehaviour
             cameraPictureList.printonetime = _printtime;
             cameraPictureList.SetTypeIds(_typeid);
             cameraPictureList.SetRemote(m_space_server_url);
-            cameraPictureList.printUdpIp = _previewserverip;
-            cameraPictureList.printPort = _previewserverport;
+            cameraPictureList.printUdpIp = _printip;
+            cameraPictureList.printPort = _printport;
             cameraPictureList.SetType(_typename, _typeindex);
         }
 
@@ -872,8 +872,8 @@ public class Main : MonoBehaviour
             string testip = message.Args["ip"];
             string _previewip = message.Args["previewip"];
             string _previewport = message.Args["previewport"];
-            string _previewserver = message.Args["printip"];
-            int _previewserverport = int.Parse(message.Args["printport"]);
+            string _printip = message.Args["printip"];
+            int _printport = int.Parse(message.Args["printport"]);
             string _typename = message.Args["typename"];
             string _typeid = message.Args["typeid"];
             string _typeindex = message.Args["typeindex"];
@@ -888,8 +888,8 @@ public class Main : MonoBehaviour
             print("ip:" + testip);
             cameraTake.StartRemoteScreen(testip);
             cameraTake.m_apiip = m_space_server_url;
-            cameraTake.m_printip = _previewserver;
-            cameraTake.m_printport = _previewserverport;
+            cameraTake.m_printip = _printip;
+            cameraTake.m_printport = _printport;
             cameraTake.m_typename = _typename;
             cameraTake.printtime = _printtime;
             cameraTake.m_typeids = _typeid;
@@ -903,8 +903,8 @@ public class Main : MonoBehaviour
             //相机打印列表
             print("cameralist：");
 
-            string _previewserverip = message.Args["printip"];
-            int _previewserverport = int.Parse(message.Args["printport"]);
+            string _printip = message.Args["printip"];
+            int _printport = int.Parse(message.Args["printport"]);
             string _typename = message.Args["typename"];
             string _typeid = message.Args["typeid"];
             string _typeindex = message.Args["typeindex"];
@@ -916,8 +916,8 @@ public class Main : MonoBehaviour
             cameraPictureList.SetTypeIds(_typeid);
             cameraPictureList.printonetime = _printtime;
             cameraPictureList.SetRemote(m_space_server_url);
-            cameraPictureList.printUdpIp = _previewserverip;
-            cameraPictureList.printPort = _previewserverport;
+            cameraPictureList.printUdpIp = _printip;
+            cameraPictureList.printPort = _printport;
             cameraPictureList.SetType(_typename, _typeindex);
         }
         else if (message.Path.Equals("welcomingspeech"))
