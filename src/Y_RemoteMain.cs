@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static Y_RemoteMain;
 
 public class Y_RemoteMain : MonoBehaviour
 {
@@ -144,8 +143,8 @@ public class Y_RemoteMain : MonoBehaviour
         {
             udp.SendMsg("ralsatia#KeyDown#Shift");
         }
-        udp.SendMsg("ralsatia#KeyDown#" + @keystr);
-        udp.SendMsg("ralsatia#KeyUp#" + @keystr);
+        udp.SendMsg("ralsatia#KeyDown#" + keystr);
+        udp.SendMsg("ralsatia#KeyUp#" + keystr);
         if (isShift)
         {
             udp.SendMsg("ralsatia#KeyUp#Shift");
@@ -743,8 +742,8 @@ public class Y_RemoteMain : MonoBehaviour
         RectTransform render = remoteRender.GetComponent<RectTransform>();
 
         render.sizeDelta = new Vector2(ww, hh);
-        int posx = (int)ww / 2;
-        int posy = (-1) * (int)hh / 2;
+        int posx = ww / 2;
+        int posy = (-1) * hh / 2;
 
         int aaa = (Screen.width - ww) / 2;
         if (aaa < 0)
@@ -784,8 +783,8 @@ public class Y_RemoteMain : MonoBehaviour
         RectTransform render = remoteRender.GetComponent<RectTransform>();
 
         render.sizeDelta = new Vector2(ww, hh);
-        int posx = (int)ww / 2;
-        int posy = (-1) * (int)hh / 2;
+        int posx = ww / 2;
+        int posy = (-1) * hh / 2;
 
         int aaa = (Screen.width - ww) / 2;
         if (aaa < 0)
@@ -950,7 +949,7 @@ public class Y_RemoteMain : MonoBehaviour
         int new_ww = 0;
         int new_hh = 0;
 
-        if (((float)(Screen.height) / Screen.width) * 1d < (((float)hh) / ww) * 1d)
+        if ((float)Screen.height / Screen.width < (float)hh / ww)
         {
             new_hh = Screen.height;
             new_ww = new_hh * m_viewwidth / hh;
