@@ -257,13 +257,13 @@ public class Y_RemoteMain : MonoBehaviour
                         m_posAddy;
                     posy = posy / viewSizeScaleEase;
 
-                    float ccx = -1f * contentview.position.x;
+                    float scrollX = -1f * contentview.position.x;
                     posx = (mouseViewPos.x -
-                        m_posAddx + ccx)
+                        m_posAddx + scrollX)
                         / viewSizeScaleEase;
 
-                    float fff = contentview.position.y - Screen.height;
-                    posy = (Screen.height - mouseViewPos.y - m_posAddy + fff) / viewSizeScaleEase;
+                    float scrollY = contentview.position.y - Screen.height;
+                    posy = (Screen.height - mouseViewPos.y - m_posAddy + scrollY) / viewSizeScaleEase;
 
                     if (!m_ismouse_drag)
                     {
@@ -295,15 +295,15 @@ public class Y_RemoteMain : MonoBehaviour
                         - m_posAddy;
                     posy = posy / viewSizeScaleEase;
 
-                    float ccx = -1f * contentview.position.x;
+                    float scrollX = -1f * contentview.position.x;
                     posx = (mouseViewPos.x -
-                        m_posAddx + ccx)
+                        m_posAddx + scrollX)
                         / viewSizeScaleEase;
 
 
-                    float ff = contentview.position.y - Screen.height;
+                    float scrollY = contentview.position.y - Screen.height;
 
-                    posy = (Screen.height - mouseViewPos.y - m_posAddy + ff) / viewSizeScaleEase;
+                    posy = (Screen.height - mouseViewPos.y - m_posAddy + scrollY) / viewSizeScaleEase;
 
                     int val_x = Mathf.FloorToInt(posx);
                     int val_y = Mathf.FloorToInt(posy);
@@ -334,9 +334,9 @@ public class Y_RemoteMain : MonoBehaviour
                 if (Input.GetTouch(0).phase == TouchPhase.Moved)
                 {
                     string xyz = "";
-                    int fckheToch = 0;
-                    int x = (int)Input.GetTouch(fckheToch).deltaPosition.x;
-                    int y = (int)Input.GetTouch(fckheToch).deltaPosition.y * -1;
+                    int touchIndex = 0;
+                    int x = (int)Input.GetTouch(touchIndex).deltaPosition.x;
+                    int y = (int)Input.GetTouch(touchIndex).deltaPosition.y * -1;
 
                     if (m_move_ease != -1f)
                     {
@@ -345,12 +345,12 @@ public class Y_RemoteMain : MonoBehaviour
                     }
                     if (m_width_set > 0 && m_currentWidth > 0 && m_width_set != m_currentWidth)
                     {
-                        float ff = m_width_set / (float)m_currentWidth;
-                        x = (int)(x * ff);
+                        float widthScale = m_width_set / (float)m_currentWidth;
+                        x = (int)(x * widthScale);
 
-                        y = (int)(y * ff);
+                        y = (int)(y * widthScale);
                     }
-                    xyz = xyz + Input.GetTouch(fckheToch).fingerId + "," + x + "," + y;
+                    xyz = xyz + Input.GetTouch(touchIndex).fingerId + "," + x + "," + y;
 
                     if (!m_ismouse_drag)
                     {
@@ -360,7 +360,7 @@ public class Y_RemoteMain : MonoBehaviour
                         }
                         else
                         {
-                            udp.SendMsg("ralsatia#mousemove#" + Input.GetTouch(fckheToch).fingerId + "#" + x + "#" + y);
+                            udp.SendMsg("ralsatia#mousemove#" + Input.GetTouch(touchIndex).fingerId + "#" + x + "#" + y);
                         }
                     }
                     else
@@ -388,18 +388,16 @@ public class Y_RemoteMain : MonoBehaviour
 
     private void OnPinch(PinchGesture gesture)
     {
-        float fff = gesture.Delta;
-
-        float pinvv = fff * 0.1f;
+        float pinchValue = gesture.Delta * 0.1f;
 
 
         if (pinchEvent != null)
         {
-            pinchEvent(pinvv);
+            pinchEvent(pinchValue);
           return;  
         }
 
-        int val = (int)pinvv;
+        int val = (int)pinchValue;
         if (m_pinch_ease != -1f)
         {
             val = (int)(val * m_pinch_ease);
