@@ -693,8 +693,7 @@ public class Y_RemoteMain : MonoBehaviour
         }
 
         RectTransform content = contentview.GetComponent<RectTransform>();
-        float ffx = content.anchoredPosition.y;
-        if (contentview.sizeDelta.y + ffx > Screen.height)
+        if (contentview.sizeDelta.y + content.anchoredPosition.y > Screen.height)
         {
             content.anchoredPosition = new Vector2(content.anchoredPosition.x, (contentview.sizeDelta.y - Screen.height));
         }
@@ -767,8 +766,7 @@ public class Y_RemoteMain : MonoBehaviour
             contentview.position = new Vector2(-1f * (contentview.sizeDelta.x - Screen.width), contentview.position.y);
         }
         RectTransform content = contentview.GetComponent<RectTransform>();
-        float ffx = content.anchoredPosition.y;
-        if (contentview.sizeDelta.y + ffx > Screen.height)
+        if (contentview.sizeDelta.y + content.anchoredPosition.y > Screen.height)
         {
             content.anchoredPosition = new Vector2(content.anchoredPosition.x, (contentview.sizeDelta.y - Screen.height));
         }
@@ -809,8 +807,7 @@ public class Y_RemoteMain : MonoBehaviour
             contentview.position = new Vector2(-1f * (contentview.sizeDelta.x - Screen.width), contentview.position.y);
         }
         RectTransform content = contentview.GetComponent<RectTransform>();
-        float ffx = content.anchoredPosition.y;
-        if (contentview.sizeDelta.y + ffx > Screen.height)
+        if (contentview.sizeDelta.y + content.anchoredPosition.y > Screen.height)
         {
             content.anchoredPosition = new Vector2(content.anchoredPosition.x, (contentview.sizeDelta.y - Screen.height));
         }
