@@ -712,20 +712,20 @@ public class Y_RemoteMain : MonoBehaviour
         int posy = (-1) * hh / 2;
 
 
-        int aaa = (Screen.width - ww) / 2;
-        if (aaa < 0)
+        int offsetX = (Screen.width - ww) / 2;
+        if (offsetX < 0)
         {
-            aaa = 0;
+            offsetX = 0;
         }
-        m_posAddx = aaa;
+        m_posAddx = offsetX;
 
-        int bbb = (Screen.height - hh) / 2;
-        if (bbb < 0)
+        int offsetY = (Screen.height - hh) / 2;
+        if (offsetY < 0)
         {
-            bbb = 0;
+            offsetY = 0;
         }
 
-        m_posAddy = bbb;
+        m_posAddy = offsetY;
         render.anchoredPosition = new Vector2(posx + m_posAddx, posy - m_posAddy);
 
         SetCurrentViewSzieVal(ww, hh);
@@ -742,20 +742,20 @@ public class Y_RemoteMain : MonoBehaviour
         int posx = ww / 2;
         int posy = (-1) * hh / 2;
 
-        int aaa = (Screen.width - ww) / 2;
-        if (aaa < 0)
+        int offsetX = (Screen.width - ww) / 2;
+        if (offsetX < 0)
         {
-            aaa = 0;
+            offsetX = 0;
         }
-        m_posAddx = aaa;
+        m_posAddx = offsetX;
 
-        int bbb = (Screen.height - hh) / 2;
-        if (bbb < 0)
+        int offsetY = (Screen.height - hh) / 2;
+        if (offsetY < 0)
         {
-            bbb = 0;
+            offsetY = 0;
         }
 
-        m_posAddy = bbb;
+        m_posAddy = offsetY;
 
         render.anchoredPosition = new Vector2(posx + m_posAddx, posy - m_posAddy);
 
@@ -782,20 +782,20 @@ public class Y_RemoteMain : MonoBehaviour
         int posx = ww / 2;
         int posy = (-1) * hh / 2;
 
-        int aaa = (Screen.width - ww) / 2;
-        if (aaa < 0)
+        int offsetX = (Screen.width - ww) / 2;
+        if (offsetX < 0)
         {
-            aaa = 0;
+            offsetX = 0;
         }
-        m_posAddx = aaa;
+        m_posAddx = offsetX;
 
-        int bbb = (Screen.height - hh) / 2;
-        if (bbb < 0)
+        int offsetY = (Screen.height - hh) / 2;
+        if (offsetY < 0)
         {
-            bbb = 0;
+            offsetY = 0;
         }
 
-        m_posAddy = bbb;
+        m_posAddy = offsetY;
 
 
         render.anchoredPosition = new Vector2(posx + m_posAddx, posy - m_posAddy);
@@ -965,20 +965,20 @@ public class Y_RemoteMain : MonoBehaviour
         int posy = (-1) * new_hh / 2;
 
 
-        int aaa = (Screen.width - new_ww) / 2;
-        if (aaa < 0)
+        int offsetX = (Screen.width - new_ww) / 2;
+        if (offsetX < 0)
         {
-            aaa = 0;
+            offsetX = 0;
         }
-        m_posAddx = aaa;
+        m_posAddx = offsetX;
 
-        int bbb = (Screen.height - new_hh) / 2;
-        if (bbb < 0)
+        int offsetY = (Screen.height - new_hh) / 2;
+        if (offsetY < 0)
         {
-            bbb = 0;
+            offsetY = 0;
         }
 
-        m_posAddy = bbb;
+        m_posAddy = offsetY;
 
 
         render.anchoredPosition = new Vector2(posx + m_posAddx, posy - m_posAddy);
