@@ -39,8 +39,8 @@ public class TestTouch : MonoBehaviour
         if (Input.GetAxis("Mouse ScrollWheel") != 0)
         {
             print(Input.GetAxis("Mouse ScrollWheel"));
-            float ori = Input.GetAxis("Mouse ScrollWheel") * 50;
-            cam.orthographicSize = cam.orthographicSize - ori;
+            float zoom = Input.GetAxis("Mouse ScrollWheel") * 50;
+            cam.orthographicSize = cam.orthographicSize - zoom;
             if (cam.orthographicSize > 2000)
             {
                 cam.orthographicSize = 2000;
