@@ -82,8 +82,7 @@ public class CameraTake : MonoBehaviour {
         
     }
     private void SendGetCameraState() {
-        string str = "ralsatia#getstate#" + hov_ip;
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#getstate#" + hov_ip);
         StopCoroutine("UpdateGetCameraState");
         StartCoroutine("UpdateGetCameraState");
     }
@@ -94,15 +93,13 @@ public class CameraTake : MonoBehaviour {
         if (m_currentCheckTime >= m_checkMax) {
             SetCameraState(false);
         }
-        string str = "ralsatia#getstate#" + hov_ip;
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#getstate#" + hov_ip);
         StartCoroutine("UpdateGetCameraState");
     }
     public void SetCameraState(bool isCon) {
         if (isCon) {
             if (!m_camState) {
-                string str = "ralsatia#OpenTake";
-                udpWindow.SendCameraController(str);
+                udpWindow.SendCameraController("ralsatia#OpenTake");
             }
             m_currentCheckTime = 0;
             m_camAlert.SetActive(false);
@@ -149,18 +146,15 @@ public class CameraTake : MonoBehaviour {
     }
 
     private void Ctpp_printUrl(string url) {
-        string str = "ralsatia#printurl#" + url;
-        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(m_printip, m_printport, str);
+        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(m_printip, m_printport, "ralsatia#printurl#" + url);
     }
 
     private void Ctpp_back() {
 
-        string str = "ralsatia#caminit";
-
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
                       .SendUdpString(
                       previewip,
-                      18602, str);
+                      18602, "ralsatia#caminit");
         setSleepSendCamere(false);
     }
 
@@ -184,8 +178,7 @@ public class CameraTake : MonoBehaviour {
 
 
     private void Ctpp_preview(string url) {
-        string str = "ralsatia#preview#" + url;
-        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, previewport, str);
+        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, previewport, "ralsatia#preview#" + url);
     }
     public void SetInfo(string info) {
         m_info.text = info;
@@ -196,8 +189,7 @@ public class CameraTake : MonoBehaviour {
 
 
     private void SendCameraIp() {
-        string str = "ralsatia#ipadip#" + hov_ip;
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#ipadip#" + hov_ip);
     }
     private void checkUdp(string ip) {
         print("__________________________________________");
@@ -236,11 +228,10 @@ public class CameraTake : MonoBehaviour {
         StopCoroutine("timeoutRemoteStart");
         StartCoroutine("timeoutRemoteStart");
         m_initText.SetActive(true);
-        string str = "ralsatia#caminit";
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, str);
+             18602, "ralsatia#caminit");
     }
     IEnumerator timeoutRemoteStart() {
 
@@ -343,12 +334,10 @@ public class CameraTake : MonoBehaviour {
         Destroy(this.gameObject);
     }
     public void click_back() {//关闭摄像头
-        string str = "ralsatia#closedoor";
-
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
                   .SendUdpString(
                   previewip,
-                  18602, str);
+                  18602, "ralsatia#closedoor");
 
         GoHome();
     }
@@ -360,8 +349,7 @@ public class CameraTake : MonoBehaviour {
         }
         SendCameraIp();
         SetInfo("");
-        string str = "ralsatia#TakePic";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#TakePic");
         isCameraTakeing = true;
         StartCoroutine(timeoutTake());
 
@@ -373,51 +361,42 @@ public class CameraTake : MonoBehaviour {
 
 
     public void click_small() {
-        string str = "ralsatia#zoomsmall";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#zoomsmall");
     }
     public void click_normal() {
-        string str = "ralsatia#zoomnormal";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#zoomnormal");
     }
     public void click_big() {
-        string str = "ralsatia#zoombig";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#zoombig");
     }
     public void click_initFocus() {
-        string str = "ralsatia#focusinit";
-
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
               .SendUdpString(
               previewip,
-              18602, str);
+              18602, "ralsatia#focusinit");
     }
     public void click_openCamera() {
-        string str = "ralsatia#OpenTake";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#OpenTake");
     }
     public void click_closeCamera() {
-        string str = "ralsatia#CloseTake";
-        udpWindow.SendCameraController(str);
+        udpWindow.SendCameraController("ralsatia#CloseTake");
     }
 
     public void click_initCamera() {
         StartRemoteScreen(m_remoteip);
     }
     public void click_opendoor() {
-        string str = "ralsatia#opendoor";
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, str);
+             18602, "ralsatia#opendoor");
 
     }
     public void click_closedooe() {
-        string str = "ralsatia#closedoor";
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, str);
+             18602, "ralsatia#closedoor");
 
     }
     private void OnDestroy() {
@@ -425,11 +404,8 @@ public class CameraTake : MonoBehaviour {
         Destroy(rec);
         Resources.UnloadUnusedAssets();
 
-        string str = "ralsatia#closedoor";
-
-        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, 18602, str);
-        string str2 = "ralsatia#CloseTake";
-        udpWindow.SendCameraController(str2);
+        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, 18602, "ralsatia#closedoor");
+        udpWindow.SendCameraController("ralsatia#CloseTake");
     }
 
     public void OnApplicationFocus(bool focusstatus) {
