@@ -154,7 +154,7 @@ public class CameraTake : MonoBehaviour {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
                       .SendUdpString(
                       previewip,
-                      18602, "ralsatia#caminit");
+                      Y_RemoteUdpManager.CameraControllerPort, "ralsatia#caminit");
         setSleepSendCamere(false);
     }
 
@@ -231,7 +231,7 @@ public class CameraTake : MonoBehaviour {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, "ralsatia#caminit");
+             Y_RemoteUdpManager.CameraControllerPort, "ralsatia#caminit");
     }
     IEnumerator timeoutRemoteStart() {
 
@@ -337,7 +337,7 @@ public class CameraTake : MonoBehaviour {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
                   .SendUdpString(
                   previewip,
-                  18602, "ralsatia#closedoor");
+                  Y_RemoteUdpManager.CameraControllerPort, "ralsatia#closedoor");
 
         GoHome();
     }
@@ -373,7 +373,7 @@ public class CameraTake : MonoBehaviour {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
               .SendUdpString(
               previewip,
-              18602, "ralsatia#focusinit");
+              Y_RemoteUdpManager.CameraControllerPort, "ralsatia#focusinit");
     }
     public void click_openCamera() {
         udpWindow.SendCameraController("ralsatia#OpenTake");
@@ -389,14 +389,14 @@ public class CameraTake : MonoBehaviour {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, "ralsatia#opendoor");
+             Y_RemoteUdpManager.CameraControllerPort, "ralsatia#opendoor");
 
     }
     public void click_closedooe() {
         Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>()
              .SendUdpString(
              previewip,
-             18602, "ralsatia#closedoor");
+             Y_RemoteUdpManager.CameraControllerPort, "ralsatia#closedoor");
 
     }
     private void OnDestroy() {
@@ -404,7 +404,7 @@ public class CameraTake : MonoBehaviour {
         Destroy(rec);
         Resources.UnloadUnusedAssets();
 
-        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, 18602, "ralsatia#closedoor");
+        Main.instance.GetComponent<DRADAVIA_SocketManager.UDPManager2>().SendUdpString(previewip, Y_RemoteUdpManager.CameraControllerPort, "ralsatia#closedoor");
         udpWindow.SendCameraController("ralsatia#CloseTake");
     }
 
