@@ -50,9 +50,9 @@ public class CameraTake : MonoBehaviour {
 
     public RawImage remoteRender;
     private List<byte> revCache = new List<byte>();
-    Vector2 imgSize3 = new Vector2(1700, 1500);
+    Vector2 largeImgSize = new Vector2(1700, 1500);
     Vector2 imgSize = new Vector2(900, 800);
-    Vector2 imgSize2 = new Vector2(670, 500);
+    Vector2 smallImgSize = new Vector2(670, 500);
 
     private GameObject m_currentPicPage;
     private bool isCameraTakeing;
@@ -69,10 +69,10 @@ public class CameraTake : MonoBehaviour {
         udp = yrm.udp;
         udpWindow = yrm.udpWindow;
         if (Screen.width < 1280) {
-            imgSize = imgSize2;
+            imgSize = smallImgSize;
         }
         if (Screen.width > 2000) {
-            imgSize = imgSize3;
+            imgSize = largeImgSize;
         }
         //发送my_pad的ip给服务器
         SendCameraIp();
@@ -163,13 +163,13 @@ public class CameraTake : MonoBehaviour {
         m_currentListPage.transform.localScale = this.pagePos.localScale;
         m_currentListPage.transform.parent = this.pagePos.parent;
         m_currentListPage.transform.localPosition = this.pagePos.localPosition;
-        CameraPictureList ctpp = m_currentListPage.GetComponent<CameraPictureList>();
-        ctpp.itemPrefab = pageListItemPrefab;
-        ctpp.SetTypeIds(m_typeids);
-        ctpp.SetRemote(m_apiip);
-        ctpp.printUdpIp = m_printip;
-        ctpp.printPort = m_printport;
-        ctpp.SetType(m_typename, m_type);
+        CameraPictureList listPage = m_currentListPage.GetComponent<CameraPictureList>();
+        listPage.itemPrefab = pageListItemPrefab;
+        listPage.SetTypeIds(m_typeids);
+        listPage.SetRemote(m_apiip);
+        listPage.printUdpIp = m_printip;
+        listPage.printPort = m_printport;
+        listPage.SetType(m_typename, m_type);
     }
     private void Ctpp_gohome() {
         GoHome();
