@@ -244,7 +244,7 @@ public class CameraTake : MonoBehaviour {
     IEnumerator timeoutStartRemoteScreen() {
         yield return new WaitForSeconds(0.1f);
         //发送屏幕信息
-        udp.SendMsg("ralsatia#startScreen#" + hov_ip ?? "");
+        udp.SendMsg("ralsatia#startScreen#" + hov_ip);
         udpWindow.SendMsg("ralsatia#sendScrSize#" + hov_ip);
         udpWindow.SendCameraController("ralsatia#OpenTake");
         updateViewSize();
@@ -264,7 +264,6 @@ public class CameraTake : MonoBehaviour {
         } else {
             StartCoroutine("timeoutSendScreen");
         }
-        ;
     }
 
     private void Rec_rec(byte[] val) {
@@ -304,7 +303,7 @@ public class CameraTake : MonoBehaviour {
         int _vh = m_viewheight;
         int ww = 0;
         int hh = 0;
-        if (imgSize.y / imgSize.x * 1.0f < _vh * 1.0f / _vw) {//高度过大
+        if (imgSize.y / imgSize.x < _vh * 1.0f / _vw) {//高度过大
             print("减少宽度");
             hh = (int)imgSize.y;
             ww = hh * _vw / _vh;
