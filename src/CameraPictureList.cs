@@ -136,19 +136,19 @@ public class CameraPictureList : MonoBehaviour
         {
             if (Input.GetAxis("Mouse ScrollWheel") != 0)
             {
-                float da = Input.GetAxis("Mouse ScrollWheel");
-                print(da);
-                if (da > 0)
+                float scroll = Input.GetAxis("Mouse ScrollWheel");
+                print(scroll);
+                if (scroll > 0)
                 {
-                    float sss = 1 + da * 0.1f;
+                    float sss = 1 + scroll * 0.1f;
                     float fx = img_big.rectTransform.sizeDelta.x * sss;
                     float fy = img_big.rectTransform.sizeDelta.y * sss;
                     changePicSize(fx, fy);
                 }
 
-                if (da < 0)
+                if (scroll < 0)
                 {
-                    float sss = 1 + da * 0.1f;
+                    float sss = 1 + scroll * 0.1f;
                     float fx = img_big.rectTransform.sizeDelta.x * sss;
                     float fy = img_big.rectTransform.sizeDelta.y * sss;
                     changePicSize(fx, fy);
@@ -297,7 +297,7 @@ public class CameraPictureList : MonoBehaviour
 
                 for (int i = 0; i < jsonStuff["data"]["list"].Count; i++)
                 {
-                    GameObject tmp = Instantiate(itemPrefab, pos) as GameObject;
+                    GameObject tmp = Instantiate(itemPrefab, pos);
                     tmp.transform.localScale = pos.localScale;
                     tmp.transform.localPosition = pos.localPosition;
                     tmp.transform.parent = itemContainer;
@@ -512,14 +512,14 @@ public class CameraPictureList : MonoBehaviour
 
     public void click_print()
     {
-        int tt = getSelPhoto();
-        if (tt <= 0)
+        int selectedCount = getSelPhoto();
+        if (selectedCount <= 0)
         {
             info.text = "请选择要打印照片";
             return;
         }
         //alert
-        m_printTitle.text = "是否要打印照片" + tt + "张，" + printNum.text + "份？";
+        m_printTitle.text = "是否要打印照片" + selectedCount + "张，" + printNum.text + "份？";
         m_printAlert.SetActive(true);
     }
 
@@ -582,12 +582,12 @@ public class CameraPictureList : MonoBehaviour
         _currentPageIndex = 1;
         SetTypeSel(index);
 
-        string a = "";
+        string typeId = "";
         if (index != -1) {
-            a = typeIds[index];
+            typeId = typeIds[index];
         }
-        _currentType = a;
+        _currentType = typeId;
 
-        loadPic(a);
+        loadPic(typeId);
     }
 }
