@@ -42,11 +42,11 @@ public class CameraTakePicPage : MonoBehaviour {
     public event Back back;
     void Start() {
         Resources.UnloadUnusedAssets();
-        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= CameraPictureList_pinchEvent;
-        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent += CameraPictureList_pinchEvent;
+        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= CameraTakePicPage_pinchEvent;
+        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent += CameraTakePicPage_pinchEvent;
     }
 
-    private void CameraPictureList_pinchEvent(float pinval) {
+    private void CameraTakePicPage_pinchEvent(float pinval) {
         return;
 
     }
@@ -97,10 +97,10 @@ public class CameraTakePicPage : MonoBehaviour {
         }
     }
     void OnPinch(PinchGesture gesture) {
-        float val2 = gesture.Delta * 0.1f;
+        float pinch = gesture.Delta * 0.1f;
         Loom.QueueOnMainThread(() => {
 
-            float heightOffset = val2 * 0.1f;
+            float heightOffset = pinch * 0.1f;
             if (heightOffset > 0) {
                 //背景变大
                 float scal = heightOffset * 0.1f + 1;
@@ -196,7 +196,7 @@ public class CameraTakePicPage : MonoBehaviour {
         img = null;
         img_big = null;
         pictureTexture = null;
-        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= CameraPictureList_pinchEvent;
+        GameObject.Find("script").GetComponent<Y_RemoteMain>().pinchEvent -= CameraTakePicPage_pinchEvent;
         print("pic detail OnDestroy");
         Resources.UnloadUnusedAssets();
 
