@@ -59,8 +59,8 @@ public class CameraPictureItem : MonoBehaviour
         {
             //减少宽度
             print("减少宽度");
-            float new1 = xx * start.y / yy;
-            img.rectTransform.sizeDelta = new Vector2(new1, img.rectTransform.sizeDelta.y);
+            float width = xx * start.y / yy;
+            img.rectTransform.sizeDelta = new Vector2(width, img.rectTransform.sizeDelta.y);
         }
         else
         {
