@@ -1141,7 +1141,7 @@ public class Main : MonoBehaviour
         else if (message.Path.Equals("tcp2_string"))
         {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
             //发送tcp字符串
             string tempval = message.Args["val"];
             bool isformat = false;
@@ -1163,7 +1163,7 @@ public class Main : MonoBehaviour
         else if (message.Path.Equals("tcp2_hex"))
         {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             //发送tcp十六进制
             string tempval = message.Args["val"];
@@ -1172,7 +1172,7 @@ public class Main : MonoBehaviour
         else if (message.Path.Equals("udp2_string"))
         {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             //发送udp字符串
             string tempval = message.Args["val"];
@@ -1209,7 +1209,7 @@ public class Main : MonoBehaviour
         else if (message.Path.Equals("udp2_hex"))
         {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             //发送udp十六进制
             string tempval = message.Args["val"];
@@ -1218,7 +1218,7 @@ public class Main : MonoBehaviour
         else if (message.Path.Equals("udp2_wake"))
         {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             string mac = message.Args["val"];
             //发送udp广播唤醒
@@ -1226,7 +1226,7 @@ public class Main : MonoBehaviour
         }
         else if (message.Path.Equals("openProgress")) {
             string tempip = message.Args["ip"];
-            int tempport = int.Parse(message.Args["val"]); ;
+            int tempport = int.Parse(message.Args["val"]);
         }
        
         else if (message.Path.Equals("udp"))
@@ -1234,10 +1234,9 @@ public class Main : MonoBehaviour
             string tempval = message.Args["val"];
 
 
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             string tempip = message.Args["ip"];
-            ;
             bool isudp = Convert.ToBoolean(message.Args["bool"]);
 
             new UDPControl(tempval, tempport, tempip, isudp);
@@ -1247,10 +1246,9 @@ public class Main : MonoBehaviour
             string tempval = message.Args["val"];
 
 
-            int tempport = int.Parse(message.Args["port"]); ;
+            int tempport = int.Parse(message.Args["port"]);
 
             string tempip = message.Args["ip"];
-            ;
             bool isudp = Convert.ToBoolean(message.Args["bool"]);
 
             new TcpManager(tempip, tempport, 2, tempval, isudp);
@@ -1451,7 +1449,7 @@ public class Main : MonoBehaviour
         m_settingPlaneGb.transform.parent = settingPos;
         m_settingPlaneGb.transform.localPosition = settingPos.localPosition;
         m_settingPlaneGb.transform.localScale = settingPos.localScale;
-        m_settingPlaneGb.GetComponent<SettingPlane>().save += Main_save; ;
+        m_settingPlaneGb.GetComponent<SettingPlane>().save += Main_save;
     }
     //退出设置页面存储
     private void Main_save() {
